@@ -72,7 +72,9 @@ namespace LauncherService
                     messageBuffer = new PacketBody(header.GetBufferSize());
                     while (!messageBuffer.IsComplete())
                     {
-                        var count = stream.Read(messageBuffer.Buffer, messageBuffer.Offset, messageBuffer.MaxReadSize());
+                        // MaxReadSize can grow Buffer, so it runs before Buffer is read.
+                        var maxReadSize = messageBuffer.MaxReadSize();
+                        var count = stream.Read(messageBuffer.Buffer, messageBuffer.Offset, maxReadSize);
                         if (count == 0)
                         {
                             Utils.Log("Buffer data returned 0");
@@ -90,10 +92,10 @@ namespace LauncherService
                         var data = messageBuffer.Buffer.Skip(4).ToArray();
                         switch (command)
                         {
-                            case Command.SyncStart:
+                            case Command.StartClient:
                                 StartClients(data, data.Length);
                                 break;
-                            case Command.SyncEnd:
+                            case Command.StopClient:
                                 StopClients();
                                 break;
                             case Command.SaveSettings:
@@ -102,7 +104,7 @@ namespace LauncherService
                             case Command.LoadSettings:
                                 LoadSettings();
                                 break;
-                            case Command.ShowDisplayIds:
+                            case Command.ShowMonitorId:
                                 ShowMonitorId();
                                 break;
                         }
@@ -134,13 +136,13 @@ namespace LauncherService
 
                 switch ((Command)BitConverter.ToInt32(buffer, 0))
                 {
-                    case Command.Ping:
+                    case Command.Discovery:
                         ReplyPing(buffer, remoteEndPoint);
                         break;
-                    case Command.ChangeNic:
+                    case Command.ChangeNIC:
                         ChangeNic(buffer);
                         break;
-                    case Command.ShowDisplayIds:
+                    case Command.ShowMonitorId:
                         ShowMonitorId();
                         break;
                     default:

@@ -897,10 +897,8 @@ namespace Launcher.Models
             DataPort = GetSetting("ServerPort", DataPort);
             VrpnPort = GetSetting("VRPNPort", VrpnPort);
 
-            // The shifts are floats but are read with the integer reader, so a saved fractional
-            // value such as 0.5 fails to parse and loads as -1.
-            VerticalShift = GetSetting("VerticalShift");
-            HorizontalShift = GetSetting("HorizontalShift");
+            VerticalShift = GetSettingFloat("VerticalShift");
+            HorizontalShift = GetSettingFloat("HorizontalShift");
             AdvancedSetup = GetSetting("AdvancedSetup") > 0;
 
             LLX = GetSettingFloat("ScreenLLX");
@@ -925,7 +923,7 @@ namespace Launcher.Models
             AntiAliasing = GetSetting("Antialiasing", AntiAliasing);
             AdvancedMovementSelection = GetSetting("HMDAdvancedMovementSelection") > 0;
             ShowLaser = GetSetting("HMDLaser", 1) > 0;
-            DrawMenu2D = GetSetting("DrawMenu2D", 0) > 0;
+            DrawMenu2D = GetSetting("MenuDraw2D", 0) > 0;
             EnableManusGlove = GetSetting("EnableManusGlove") > 0;
             FrameLock = GetSetting("FrameLock") > 0;
             CollaboAutoStart = GetSetting("CollaboAutoStart", 1) > 0;
@@ -1043,7 +1041,6 @@ namespace Launcher.Models
             if (outputMode == 13 || outputMode == 20)
             {
                 DrawMenu2D = true;
-                // The key written here is MenuDraw2D, while Load reads DrawMenu2D.
                 settings.Write("MenuDraw2D", DrawMenu2D ? "1" : "0");
             }
             else
@@ -1061,9 +1058,7 @@ namespace Launcher.Models
             settings.Write("Port", CollabPort.ToString(), "Collaboration");
             settings.Write("Avatar", Avatar.ToString(), "Collaboration");
             settings.Write("Name", (CollabName ?? "").ToString(), "Collaboration");
-            // This Hand value is overwritten straight away by the avatar check below, so the
-            // stored CollaboHand never reaches the file; Load reads the key CollaboHand, not Hand.
-            settings.Write("Hand", CollaboHand.ToString(), "Collaboration");
+            settings.Write("CollaboHand", CollaboHand.ToString(), "Collaboration");
             // Only the four teacher avatar types save Hand as 1; every other avatar saves 0.
             if (Avatar == (int)Utils.AvatarType.Teacher1Avatar
                 || Avatar == (int)Utils.AvatarType.Teacher2Avatar

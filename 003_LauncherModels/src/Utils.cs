@@ -20,6 +20,17 @@ namespace Launcher.Models
         public static readonly string SelectedNicRegistryName = "SelectedNic";
         public static readonly string ServiceId = "ServiceId";
 
+        /// <summary>
+        /// Teacher avatars, numbered after the twelve pickable avatars (ids 0 to 11).
+        /// </summary>
+        public enum AvatarType
+        {
+            Teacher1Avatar = 12,
+            Teacher2Avatar,
+            Teacher1AvatarExternalCamera,
+            Teacher2AvatarExternalCamera
+        }
+
         public static string GetTempIniPath() => Path.Combine(TempPath, ClientName + "_Temp.ini");
  
         public static string GetIniPath(int index) => GetSettingsPath(GetIniFilename(index));
@@ -127,7 +138,7 @@ namespace Launcher.Models
             }
         }
 
-        private static IPAddress FindIpAddress()
+        public static IPAddress FindIpAddress()
         {
             try
             {

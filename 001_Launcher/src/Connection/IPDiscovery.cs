@@ -183,7 +183,7 @@ namespace Launcher.Connection
 
         public async Task PingServices()
         {
-            byte[] message = BitConverter.GetBytes((int)Command.IpPing);
+            byte[] message = BitConverter.GetBytes((int)Command.Discovery);
 
             await PingWithResponse(message);
         }
@@ -192,7 +192,7 @@ namespace Launcher.Connection
         {
             // Packet is the 4-byte command code followed by the raw address bytes, 4 for IPv4 or
             // 16 for IPv6.
-            byte[] message = BitConverter.GetBytes((int)Command.NICCommand).Concat(ip.GetAddressBytes()).ToArray();
+            byte[] message = BitConverter.GetBytes((int)Command.ChangeNIC).Concat(ip.GetAddressBytes()).ToArray();
 
             PingOnly(message);
         }

@@ -164,7 +164,7 @@ namespace Launcher.Connection
             string json = JsonConvert.SerializeObject(settings);
             byte[] jsonBytes = Encoding.UTF8.GetBytes(json);
 
-            SendCommand(ip, Command.Settings, jsonBytes);
+            SendCommand(ip, Command.SaveSettings, jsonBytes);
         }
 
         public static void SendSettings()
@@ -199,7 +199,7 @@ namespace Launcher.Connection
                 }
                 else
                 {
-                    SendCommand(pc.ConnectionIP, Command.IdentifyMonitors);
+                    SendCommand(pc.ConnectionIP, Command.ShowMonitorId);
                 }
             }
             catch (Exception e)
@@ -275,7 +275,7 @@ namespace Launcher.Connection
                 }
             }
 
-            if (!SendCommand(pc.ConnectionIP, Command.Start, packet))
+            if (!SendCommand(pc.ConnectionIP, Command.StartClient, packet))
             {
                 Utils.Log($"Could not start clients through service for {pc.ConnectionIP}");
                 // If the local service cannot be reached, the instances are started as local
@@ -488,7 +488,7 @@ namespace Launcher.Connection
                 {
                     continue;
                 }
-                SendCommand(new IPEndPoint(address, Ports.TcpPort), Command.Stop);
+                SendCommand(new IPEndPoint(address, Ports.TcpPort), Command.StopClient);
             }
             AreClientsRunning = false;
             RunningClients.Clear();
