@@ -161,7 +161,7 @@ namespace ObtaVio
 
 			var data = new ProductData {
 				ActivationKey = productKey,
-				ProductKey = LicenseFormat.ToGuid(productKey),
+				ProductKey = LicenseFormatter.ToGuid(productKey),
 				ComputerId = activationResponse.ComputerId,
 				FromDate = activationResponse.StartDate,
 				ExpirationDate = activationResponse.EndDate,

@@ -1,10 +1,12 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
 using ObtaVio.Models;
+using ObtaVio.Sources.Dialogs;
 
 namespace ObtaVio {
 	/// <summary>
@@ -73,6 +75,27 @@ namespace ObtaVio {
 			foreach (var attr in license.Attributes) {
 				mLicenseDetails.Children.Add(new AttributeItem(attr));
 			}
+		}
+
+		private void ProductKey_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) {
+			e.Handled = !e.Text.All(c => c == '-' || LicenseFormatter.ValidLetter(char.ToUpperInvariant(c)));
+		}
+
+		private async void ButtonActivate_Click(object sender, RoutedEventArgs e) {
+			string key = mProductKey.Text.Trim();
+			if (LicenseFormatter.ToGuid(key) == null) {
+				var message = new ActivatedDialog() {
+					Titel = "Invalid product key"
+				};
+				message.Print("{0} is not a valid product key.", key);
+				message.ShowDialog();
+				return;
+			}
+			await LicenseController.UpdateLicense(key);
+		}
+
+		private void ButtonDemo_Click(object sender, RoutedEventArgs e) {
+			new DemoForm() { Owner = this }.ShowDialog();
 		}
 
 		private void ButtonClose_Click(object sender, RoutedEventArgs e) {

@@ -294,7 +294,9 @@ namespace ObtaVio.Sources.Dialogs
             // No request is sent until the terms box is ticked.
             if (!formData.AcceptTerms)
             {
-                new ActivatedDialog { Titel = "Accept Terms and Conditions" }.Print("You have to accept the terms and conditions before applying for a demo license");
+                var dialog = new ActivatedDialog { Titel = "Accept Terms and Conditions" };
+                dialog.Print("You have to accept the terms and conditions before applying for a demo license");
+                dialog.ShowDialog();
                 return;
             }
             // send data to license controller.
