@@ -18,7 +18,7 @@ namespace Launcher.Converters
                 var endpoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(ip), Ports.TcpPort);
                 // Offline PCs sort first, so if the same endpoint is listed both offline and
                 // online, the offline entry wins.
-                var match = Connection.IPDiscovery.Singleton.ConnectedPCs.Where(pc => Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == Status.Offline ? -1 : 1).FirstOrDefault();
+                var match = Connection.IPDiscovery.Singleton.ConnectedPCs.Where(pc => Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == ConnectionStatus.Offline ? -1 : 1).FirstOrDefault();
                 return match;
             }
             return null;

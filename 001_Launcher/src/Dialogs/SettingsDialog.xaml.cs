@@ -362,7 +362,7 @@ namespace Launcher.Dialogs
                     catch (Exception exception)
                     {
                         Utils.Log($"Failed to import settings: {exception.Message}");
-                        Utils.Log($"StackTrace: {exception.StackTrace}", highlight: true);
+                        Utils.Log($"StackTrace: {exception.StackTrace}");
                     }
                 }
             }

@@ -40,6 +40,12 @@ namespace Launcher.Models
         STEREO_ANAGLYPH = 19,
         STEREO_SMR = 20,
         XCave = 21,
-        IglooStereo = 22
+        IglooStereo = 22,
+
+        // Names that the master-node rules use for existing values.
+        TWODEVICES = HMD_STEAMVR,
+        CAVETEST = DOME_MASTER,
+        STEREO = STEREO_SBS_HALF,
+        RIGHT = STEREO_SMR
     }
 }

@@ -81,10 +81,10 @@ namespace Launcher.Models
         private void UpdateModeProcesses()
         {
             var options = (System.Array)Application.Current.FindResource("ModeConfigurations");
-            // An out of range mode is reset to Vioso so the array lookup below stays in bounds.
-            if (CustomLauncherSettings.Singleton.LauncherMode < 0 || CustomLauncherSettings.Singleton.LauncherMode > options.Length - 1)
+            // An out of range mode is reset to Cave so the array lookup below stays in bounds.
+            if (CustomLauncherSettings.Singleton.LauncherMode < 0 || (int)CustomLauncherSettings.Singleton.LauncherMode > options.Length - 1)
             {
-                CustomLauncherSettings.Singleton.LauncherMode = LauncherMode.Vioso;
+                CustomLauncherSettings.Singleton.LauncherMode = LauncherMode.Cave;
             }
             // The resource is an array of arrays indexed by the LauncherMode value.
             ModeProcesses = (ProcessConfiguration[])options.GetValue((int)CustomLauncherSettings.Singleton.LauncherMode);

@@ -279,9 +279,8 @@ namespace Launcher.Components.Settings
             if (ip != null && !ip.Equals("Auto"))
             {
                 IPEndPoint endpoint = new IPEndPoint(IPAddress.Parse(ip), Ports.TcpPort);
-                // Of the discovered PCs matching this IP on the TCP port, Unreachable ones sort
-                // first.
-                SelectedPC = IPDiscovery.Singleton.ConnectedPCs.Where(pc => object.Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == ConnectionStatus.Unreachable ? -1 : 1).FirstOrDefault();
+                // Of the discovered PCs matching this IP on the TCP port, Offline ones sort first.
+                SelectedPC = IPDiscovery.Singleton.ConnectedPCs.Where(pc => object.Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == ConnectionStatus.Offline ? -1 : 1).FirstOrDefault();
             }
             else
             {

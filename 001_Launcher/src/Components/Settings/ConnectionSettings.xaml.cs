@@ -193,6 +193,14 @@ namespace Launcher.Components.Settings
             return true;
         }
 
+        /// <summary>
+        /// The six IP texts as the user left them in the view.
+        /// </summary>
+        public string[] GetIPsAsStrings()
+        {
+            return new[] { IP0, IP1, IP2, IP3, IP4, IP5 }.Select(box => box.Text.Trim()).ToArray();
+        }
+
         private void FindIPs(object sender, RoutedEventArgs e)
         {
             ConnectionUtils.BroadcastCommand("talsalioPingPacket", CheckReplies);

@@ -1,3 +1,4 @@
+using Launcher.Dialogs;
 using Launcher.Models;
 using Launcher.ProcessConfigurations;
 
