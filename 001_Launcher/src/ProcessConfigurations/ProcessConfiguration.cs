@@ -69,7 +69,6 @@ namespace Launcher.ProcessConfigurations
             }
         }
 
-        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnPropertyChanged([CallerMemberName] string property = null)
