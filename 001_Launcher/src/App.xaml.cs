@@ -42,7 +42,7 @@ namespace Launcher
                 }
             }).FailFastOnException();
 
-            ((TaskbarIcon)FindResource("TrayIcon")).ForceCreate();
+            ((TaskbarIcon)FindResource("TrayIcon")).ForceCreate(false);
             MainWindow = new Launchers();
             MainWindow.Show();
         }
