@@ -19,12 +19,11 @@ namespace Obtavio.Licensing
 
     public class LicenseHolder
     {
-        public Guid Id { get; }
         public string CompanyName { get; }
 
+        /// <summary>Products are kept per company name; the id is not used here.</summary>
         public LicenseHolder(Guid id, string companyName)
         {
-            Id = id;
             CompanyName = companyName;
         }
     }
