@@ -177,8 +177,11 @@ namespace Launcher.Dialogs
         {
             var localAppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "moreViz");
             var filePath = Path.Combine(localAppDataFolder, "progDb.xml");
+            if (!File.Exists(filePath))
+            {
+                return;
+            }
             
-            // ReadAllBytes throws if progDb.xml does not exist, and Export does not catch that.
             var text = Convert.ToBase64String(File.ReadAllBytes(filePath));
             CustomLauncherSettings.Singleton.ProgDbXmlData = text;
         }
@@ -188,6 +191,10 @@ namespace Launcher.Dialogs
             var localAppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "moreViz");
             var filePath = Path.Combine(localAppDataFolder, "progDb.xml");
             var blob = newSettings.ProgDbXmlData;
+            if (blob == null)
+            {
+                return;
+            }
             var rawBytes = Convert.FromBase64String(blob);
             File.WriteAllBytes(filePath, rawBytes);
         }
@@ -237,6 +244,11 @@ namespace Launcher.Dialogs
 
             foreach (var importFromDict in importFromDicts)
             {
+                if (importFromDict == null)
+                {
+                    continue;
+                }
+
                 foreach (var loc in importFromDict)
                 {
                     // Only the file name part of each key is used, and ".", ".." and empty names

@@ -217,8 +217,8 @@ namespace Launcher.Components.Settings
                 // Each new DataContext gets this handler, so a change of output mode on it is
                 // forwarded as MasterOutputModeChanged.
                 settings.OutputModeChanging += SelectNewMaster;
-                // Only the first DataContext assigned picks the PC and builds the monitor list;
-                // later DataContext changes keep the PC and monitors already shown.
+                // Only the first DataContext assigned picks the PC and builds the monitor list
+                // here; later ones do so when the PC list's selection changes.
                 if (isFirstopen)
                 {
                     SetSelectedPC(settings.IpAddress);
@@ -244,7 +244,7 @@ namespace Launcher.Components.Settings
         private void UpdateDisplayIndex(object sender, SelectionChangedEventArgs e)
         {
             ClientInstanceSettings settings = (ClientInstanceSettings)DataContext;
-            if (e.AddedItems.Count < 1)
+            if (settings == null || e.AddedItems.Count < 1)
             {
                 return;
             }
@@ -450,6 +450,7 @@ namespace Launcher.Components.Settings
 
         private void UpdateScreens(object sender, SelectionChangedEventArgs e)
         {
+            SelectedPC = ((ComboBox)sender).SelectedItem as ConnectedPC;
             UpdateScreenEntries();
         }
 

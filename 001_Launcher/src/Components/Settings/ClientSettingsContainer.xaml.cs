@@ -94,6 +94,7 @@ namespace Launcher.Components.Settings
         private void UpdateInstanceNumber(object sender, RoutedEventArgs e)
         {
             TextBox box = (TextBox)sender;
+            box.GetBindingExpression(TextBox.TextProperty).UpdateSource();
 
             //invalid input
             if (!Int32.TryParse(box.Text, out int newNumber) || Validation.GetHasError(box))
@@ -445,9 +446,6 @@ namespace Launcher.Components.Settings
                     setting.FrameLock = e.FrameLock;
                     return setting;
                 }).ToList();
-
-                // This replaces the collection with a new one holding the same instance objects.
-                Settings = new System.Collections.ObjectModel.ObservableCollection<ClientInstanceSettings>(tmp);
             }
 
             SettingsDialog.SettingsChanged = true;
