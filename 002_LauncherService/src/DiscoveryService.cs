@@ -348,7 +348,7 @@ namespace LauncherService
                 }
                 else
                 {
-                    Console.WriteLine($"Argument ${args[i]} not recognized");
+                    Console.WriteLine($"Argument {args[i]} not recognized");
                     Console.WriteLine(helpText);
                     Environment.Exit(2);
                 }
@@ -358,7 +358,7 @@ namespace LauncherService
         private static void ResetNic()
         {
             selectedNic = null;
-            OpenKey(RegistryPath).DeleteValue(Utils.SelectedNicRegistryName);
+            OpenKey(RegistryPath).DeleteValue(Utils.SelectedNicRegistryName, false);
         }
 
         private static void SelectNic(string[] args, ref int i)

@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 
-
 using ObtaVio.Logging;
 
 namespace ObtaVio {

@@ -12,9 +12,9 @@ namespace Obtavio.Licensing
 {
     public enum LicenseState
     {
-        Valid,
         NotYetValid,
-        Expired
+        Expired,
+        Valid
     }
 
     public class LicenseHolder
@@ -80,8 +80,9 @@ namespace Obtavio.Licensing
     }
 
     /// <summary>
-    /// Keeps each product as a JSON file named by its activation key, in the holder company's
-    /// folder under the local application data.
+    /// Keeps each product as JSON protected for the current user, in a file named by its activation
+    /// key in the holder company's folder under the local application data. Files that do not
+    /// unprotect are skipped.
     /// </summary>
     public class LicenseManager
     {
@@ -96,17 +97,30 @@ namespace Obtavio.Licensing
 
         private string GetPath(string activationKey) => Path.Combine(GetFolder(Holder.CompanyName), activationKey.ToUpperInvariant() + ".json");
 
+        private static Product Read(string path)
+        {
+            try
+            {
+                return Product.Create(Encoding.UTF8.GetString(ProtectedData.Unprotect(File.ReadAllBytes(path), null, DataProtectionScope.CurrentUser)));
+            }
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+
         public static IEnumerable<Product> GetInstalledProducts(string companyName)
-            => Directory.GetFiles(GetFolder(companyName), "*.json").Select(file => Product.Create(File.ReadAllText(file)));
+            => Directory.GetFiles(GetFolder(companyName), "*.json").Select(Read).Where(product => product != null);
 
         /// <summary>Returns null when no product is stored under that key.</summary>
         public Product LoadProduct(string activationKey)
         {
             string path = GetPath(activationKey);
-            return File.Exists(path) ? Product.Create(File.ReadAllText(path)) : null;
+            return File.Exists(path) ? Read(path) : null;
         }
 
-        public void UpdateProduct(Product product) => File.WriteAllText(GetPath(product.ActivationKey), JsonConvert.SerializeObject(product.Data));
+        public void UpdateProduct(Product product)
+            => File.WriteAllBytes(GetPath(product.ActivationKey), ProtectedData.Protect(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(product.Data)), null, DataProtectionScope.CurrentUser));
 
         public void DeleteProduct(string activationKey) => File.Delete(GetPath(activationKey));
     }

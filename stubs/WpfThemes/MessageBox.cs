@@ -19,11 +19,8 @@ namespace WpfThemes.Dialogs
             var answers = new Dictionary<MessageBoxButtons, DialogResult[]>
             {
                 { MessageBoxButtons.OK, new[] { DialogResult.OK } },
-                { MessageBoxButtons.OKCancel, new[] { DialogResult.OK, DialogResult.Cancel } },
-                { MessageBoxButtons.AbortRetryIgnore, new[] { DialogResult.Abort, DialogResult.Retry, DialogResult.Ignore } },
                 { MessageBoxButtons.YesNoCancel, new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel } },
                 { MessageBoxButtons.YesNo, new[] { DialogResult.Yes, DialogResult.No } },
-                { MessageBoxButtons.RetryCancel, new[] { DialogResult.Retry, DialogResult.Cancel } },
             };
             return Show(text, caption, answers[buttons].Select(a => new KeyValuePair<string, DialogResult>(a.ToString(), a)), null);
         }

@@ -32,7 +32,7 @@ namespace MoreViz
             if (iniPath != null && File.Exists(iniPath))
             {
                 text.Append("\r\n" + iniPath + ":\r\n" + File.ReadAllText(iniPath));
-                int.TryParse(new IniFile(iniPath, Utils.ClientName).Read("ServerPort"), out port);
+                if (int.TryParse(new IniFile(iniPath, Utils.ClientName).Read("ServerPort"), out int iniPort)) port = iniPort;
             }
 
             new Thread(() => AnswerPings(port)) { IsBackground = true }.Start();

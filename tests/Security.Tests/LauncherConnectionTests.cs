@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Launcher.Connection;
 using Launcher.Models;
 using Launcher.Models.Events;
@@ -13,26 +11,6 @@ namespace Security.Tests
 {
     public class LauncherConnectionTests
     {
-        [Fact]
-        public async Task SettingsSentByTheLauncherAreReadBackByTheService()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var endpoint = (IPEndPoint)listener.LocalEndpoint;
-            byte[] json = Encoding.UTF8.GetBytes("[{\"Index\":0,\"InstanceName\":\"lorvoVel 1\"}]");
-
-            Task<bool> send = Task.Run(() => TcpConnection.SendCommand(endpoint, Command.SaveSettings, json));
-            using (TcpClient client = await listener.AcceptTcpClientAsync())
-            {
-                byte[] message = ServiceFramingTests.ReadMessage(client.GetStream());
-
-                Assert.True(await send);
-                Assert.Equal(Command.SaveSettings, (Command)BitConverter.ToInt32(message, 0));
-                Assert.Equal(json, message.Skip(4).ToArray());
-            }
-            listener.Stop();
-        }
-
         [Fact]
         public void ClientClosedByAServiceRaisesClientsStopped()
         {

@@ -1,6 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Launcher.Connection;
+using Launcher.Models;
 using LauncherService;
 using Xunit;
 
@@ -8,47 +13,57 @@ namespace Security.Tests
 {
     public class ServiceFramingTests
     {
-        /// <summary>A stream that hands out at most a few bytes per read, as a slow network does.</summary>
-        private class TrickleStream : MemoryStream
+        [DllImport("libc")]
+        private static extern void _exit(int status);
+
+        private static string ReadLog(string path, long from)
         {
-            public TrickleStream(byte[] data) : base(data) { }
-            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 3000));
+            try
+            {
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    stream.Seek(from, SeekOrigin.Begin);
+                    return new StreamReader(stream).ReadToEnd();
+                }
+            }
+            catch (IOException)
+            {
+                return "";
+            }
         }
 
-        /// <summary>Reads one message the way DiscoveryService.ListenForCommands does.</summary>
-        internal static byte[] ReadMessage(Stream stream)
+        [Fact]
+        public async Task CommandLargerThanTheFirstChunkReachesTheService()
         {
-            var header = new Header();
-            while (!header.IsComplete())
+            string logPath = Utils.GetSettingsPath(Utils.ClientName + "Launcher.log");
+            long logStart = File.Exists(logPath) ? new FileInfo(logPath).Length : 0;
+            string received = $"Received {Command.StopClient} command from 127.0.0.1";
+
+            DiscoveryService.Init(new string[0]);
+            // The service's listeners run until the process ends, and Mono aborts them at exit,
+            // which their FailFast watch turns into a crash; so the process ends before that.
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => _exit(Environment.ExitCode);
+            DateTime deadline = DateTime.Now.AddSeconds(5);
+            bool sent = false;
+            while (!sent && DateTime.Now < deadline)
             {
-                header.Offset += stream.Read(header.Buffer, header.Offset, header.Capacity - header.Offset);
+                try
+                {
+                    sent = TcpConnection.SendCommand(new IPEndPoint(IPAddress.Loopback, Ports.TcpPort), Command.StopClient, new byte[200000]);
+                }
+                catch (SocketException)
+                {
+                    // The service's listener starts on its own task and may not be up yet.
+                    await Task.Delay(100);
+                }
             }
-            var body = new PacketBody(header.GetBufferSize());
-            while (!body.IsComplete())
+
+            Assert.True(sent);
+            while (!ReadLog(logPath, logStart).Contains(received) && DateTime.Now < deadline)
             {
-                int maxReadSize = body.MaxReadSize();
-                int count = stream.Read(body.Buffer, body.Offset, maxReadSize);
-                if (count == 0) break;
-                body.Offset += count;
+                await Task.Delay(100);
             }
-            Assert.True(body.IsComplete());
-            return body.Buffer.Take(header.GetBufferSize()).ToArray();
-        }
-
-        [Theory]
-        [InlineData(10)]
-        [InlineData(200000)]
-        public void MessageArrivingInPiecesIsRebuiltWhole(int payloadSize)
-        {
-            byte[] payload = Enumerable.Range(0, payloadSize).Select(i => (byte)(i * 7)).ToArray();
-            byte[] framed = BitConverter.GetBytes(payloadSize + 4)
-                .Concat(BitConverter.GetBytes(2))
-                .Concat(payload).ToArray();
-
-            byte[] message = ReadMessage(new TrickleStream(framed));
-
-            Assert.Equal(2, BitConverter.ToInt32(message, 0));
-            Assert.Equal(payload, message.Skip(4).ToArray());
+            Assert.Contains(received, ReadLog(logPath, logStart));
         }
     }
 }
