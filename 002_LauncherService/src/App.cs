@@ -26,7 +26,7 @@ namespace LauncherService
 
         private static void UnobservedTaskExceptionTrapper(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            if (e.Exception.InnerException != null)
+            if (e.Exception.InnerExceptions.Count == 1)
             {
                 var inner = e.Exception.InnerException;
                 Utils.Log(inner.GetType().Name + ": " + inner.Message + "\n" + inner.StackTrace);

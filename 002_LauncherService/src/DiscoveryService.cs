@@ -49,66 +49,78 @@ namespace LauncherService
             {
                 Console.WriteLine("Listening for TCP commands...");
                 var client = listener.AcceptTcpClient();
-                var stream = client.GetStream();
-                var header = new Header();
-                while (!header.IsComplete())
+                try
                 {
-                    var count = stream.Read(header.Buffer, header.Offset, header.Capacity - header.Offset);
-                    if (count == 0)
+                    var stream = client.GetStream();
+                    var header = new Header();
+                    while (!header.IsComplete())
                     {
-                        Utils.Log("Count returned 0");
-                        break;
-                    }
-                    header.Offset += count;
-                }
-
-                var messageBuffer = default(PacketBody);
-                if (header.IsComplete() && header.GetBufferSize() < sizeof(int))
-                {
-                    Utils.Log($"Invalid message size {header.GetBufferSize()}");
-                }
-                else if (header.IsComplete())
-                {
-                    messageBuffer = new PacketBody(header.GetBufferSize());
-                    while (!messageBuffer.IsComplete())
-                    {
-                        // MaxReadSize can grow Buffer, so it runs before Buffer is read.
-                        var maxReadSize = messageBuffer.MaxReadSize();
-                        var count = stream.Read(messageBuffer.Buffer, messageBuffer.Offset, maxReadSize);
+                        var count = stream.Read(header.Buffer, header.Offset, header.Capacity - header.Offset);
                         if (count == 0)
                         {
-                            Utils.Log("Buffer data returned 0");
+                            Utils.Log("Count returned 0");
                             break;
                         }
-                        messageBuffer.Offset += count;
+                        header.Offset += count;
                     }
 
-                    if (messageBuffer.IsComplete())
+                    var messageBuffer = default(PacketBody);
+                    if (header.IsComplete() && header.GetBufferSize() < sizeof(int))
                     {
-                        var command = (Command)BitConverter.ToInt32(messageBuffer.Buffer, 0);
-                        var ip = (IPEndPoint)client.Client.RemoteEndPoint;
-                        Utils.Log($"Received {command} command from {ip.Address}");
-
-                        var data = messageBuffer.Buffer.Skip(4).ToArray();
-                        switch (command)
+                        Utils.Log($"Invalid message size {header.GetBufferSize()}");
+                    }
+                    else if (header.IsComplete())
+                    {
+                        messageBuffer = new PacketBody(header.GetBufferSize());
+                        while (!messageBuffer.IsComplete())
                         {
-                            case Command.StartClient:
-                                StartClients(data, data.Length);
+                            // MaxReadSize can grow Buffer, so it runs before Buffer is read.
+                            var maxReadSize = messageBuffer.MaxReadSize();
+                            var count = stream.Read(messageBuffer.Buffer, messageBuffer.Offset, maxReadSize);
+                            if (count == 0)
+                            {
+                                Utils.Log("Buffer data returned 0");
                                 break;
-                            case Command.StopClient:
-                                StopClients();
-                                break;
-                            case Command.SaveSettings:
-                                SaveSettings(data, data.Length);
-                                break;
-                            case Command.LoadSettings:
-                                LoadSettings();
-                                break;
-                            case Command.ShowMonitorId:
-                                ShowMonitorId();
-                                break;
+                            }
+                            messageBuffer.Offset += count;
+                        }
+
+                        if (messageBuffer.IsComplete())
+                        {
+                            var command = (Command)BitConverter.ToInt32(messageBuffer.Buffer, 0);
+                            var ip = (IPEndPoint)client.Client.RemoteEndPoint;
+                            Utils.Log($"Received {command} command from {ip.Address}");
+
+                            var data = messageBuffer.Buffer.Skip(4).ToArray();
+                            switch (command)
+                            {
+                                case Command.StartClient:
+                                    StartClients(data, data.Length);
+                                    break;
+                                case Command.StopClient:
+                                    StopClients();
+                                    break;
+                                case Command.SaveSettings:
+                                    SaveSettings(data, data.Length);
+                                    break;
+                                case Command.LoadSettings:
+                                    LoadSettings();
+                                    break;
+                                case Command.ShowMonitorId:
+                                    ShowMonitorId();
+                                    break;
+                            }
                         }
                     }
+                }
+                catch (Exception e) when (e is IOException || e is SocketException)
+                {
+                    // A peer that resets the connection mid-read ends only this connection.
+                    Utils.Log($"Reading a command failed: {e.Message}");
+                }
+                finally
+                {
+                    client.Close();
                 }
             }
         }
@@ -166,6 +178,7 @@ namespace LauncherService
                 Process process = new ClientProcess();
                 process.StartInfo = startInfo;
                 process.EnableRaisingEvents = true;
+                process.Exited += (sender, e) => process.Dispose();
                 process.Start();
             }
             catch(Exception e)
@@ -242,14 +255,22 @@ namespace LauncherService
         private static void StopClients()
         {
             Utils.Log("Going on a client genocide");
-            foreach (var process in processes)
+            lock (processes)
             {
-                Utils.Log("Process with name: " + process.ProcessName + " ended");
-                process.Exited -= OnClientExited;
-                process.CloseMainWindow();
-                process.WaitForExit();
+                foreach (var process in processes)
+                {
+                    // One that exited on its own is reported by OnClientExited once the lock is free.
+                    if (process.HasExited)
+                        continue;
+                    Utils.Log("Process with name: " + process.ProcessName + " ended");
+                    process.Exited -= OnClientExited;
+                    process.CloseMainWindow();
+                    // A client without a main window, or one that ignores the request, is killed.
+                    if (!process.WaitForExit(5000))
+                        process.Kill();
+                }
+                processes.Clear();
             }
-            processes.Clear();
             Utils.Log("Finished killing clients.");
         }
 
@@ -282,7 +303,8 @@ namespace LauncherService
                     process.Exited += OnClientExited;
 
                     process.Start();
-                    processes.Add(process);
+                    lock (processes)
+                        processes.Add(process);
 
                     Thread.Sleep(100); //Some external process (Probably NVIDIA MOSAIC) is failing when multiple Clients are started at the same time.
                 }
@@ -296,7 +318,8 @@ namespace LauncherService
         private static void OnClientExited(object sender, EventArgs e)
         {
             var clientProcess = (ClientProcess)sender;
-            processes.Remove(clientProcess);
+            lock (processes)
+                processes.Remove(clientProcess);
 
             var endPoint = connectedIp;
             if (endPoint == null)
@@ -358,7 +381,10 @@ namespace LauncherService
         private static void ResetNic()
         {
             selectedNic = null;
-            OpenKey(RegistryPath).DeleteValue(Utils.SelectedNicRegistryName, false);
+            using (var key = OpenKey(RegistryPath))
+            {
+                key.DeleteValue(Utils.SelectedNicRegistryName, false);
+            }
         }
 
         private static void SelectNic(string[] args, ref int i)
@@ -378,13 +404,14 @@ namespace LauncherService
                 Environment.Exit(0); // Exit normally
             }
             ++i;
-            UpdateNic(args[i]);
+            if (UpdateNic(args[i]))
+                return;
             Console.WriteLine("None of the available adapters match the given IP. Please use -n without a value to see a list of available adapters. This PC will use the global IP logic.");
             Utils.Log("None of the available adapters match the given IP. Please use -n without a value to see a list of available adapters. This PC will use the global IP logic.");
         }
 
-        private static void UpdateNic(string ip) => UpdateNic(IPAddress.Parse(ip));
-        private static void UpdateNic(IPAddress ip)
+        private static bool UpdateNic(string ip) => UpdateNic(IPAddress.Parse(ip));
+        private static bool UpdateNic(IPAddress ip)
         {
             var ipBytes = ip.GetAddressBytes();
             foreach (var adapter in NetworkInterface.GetAllNetworkInterfaces())
@@ -415,9 +442,10 @@ namespace LauncherService
                     {
                         key.SetValue(Utils.SelectedNicRegistryName, adapter.Id);
                     }
-                    break;
+                    return true;
                 }
             }
+            return false;
         }
 
         private static RegistryKey OpenKey(string path)
@@ -425,7 +453,10 @@ namespace LauncherService
             var registryKey = Registry.CurrentUser;
             foreach (var section in path.Split('\\'))
             {
+                var parentKey = registryKey;
                 registryKey = registryKey.CreateSubKey(section, true);
+                if (parentKey != Registry.CurrentUser)
+                    parentKey.Close();
             }
             return registryKey;
         }
