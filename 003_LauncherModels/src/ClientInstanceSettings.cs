@@ -1094,7 +1094,10 @@ namespace Launcher.Models
         /// <summary>Write frame lock setting to the ini, should rarely be needed since its saved when running Save()/Run() on instance, but is useful when config changes run time.</summary>
         public void UpdateFrameLock(int _frameLock)
         {
-            // Any value other than 1 is written as off.
+            // Any value other than 1 is written as off. As in Save, the file for Index is opened
+            // when none is open yet.
+            if (settings == null)
+                OpenSettingsFile();
             settings.Write("FrameLock", _frameLock == 1 ? "1" : "0");
 
         }

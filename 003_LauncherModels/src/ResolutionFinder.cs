@@ -39,9 +39,14 @@ namespace Launcher.Models
             }
 
             // get the size
-            System.IntPtr hdc = Graphics.FromHdc(hDC).GetHdc();
-            int PhysicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPVERTRES);
-            int PhysicalScreenWidth = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPHORZRES);
+            int PhysicalScreenHeight, PhysicalScreenWidth;
+            using (Graphics graphics = Graphics.FromHdc(hDC))
+            {
+                System.IntPtr hdc = graphics.GetHdc();
+                PhysicalScreenHeight = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPVERTRES);
+                PhysicalScreenWidth = GetDeviceCaps(hdc, (int)DeviceCap.DESKTOPHORZRES);
+                graphics.ReleaseHdc(hdc);
+            }
             DeleteDC(hDC);
 
             return new Rectangle(0, 0, PhysicalScreenWidth, PhysicalScreenHeight);

@@ -14,7 +14,10 @@ namespace Launcher.Models
             RegistryKey key = Registry.CurrentUser;
             foreach (string subkey in path.Split('\\'))
             {
+                RegistryKey parent = key;
                 key = key.CreateSubKey(subkey, true);
+                if (parent != Registry.CurrentUser)
+                    parent.Close();
             }
             return key;
         }
@@ -46,14 +49,19 @@ namespace Launcher.Models
         {
             try
             {
-                RegistryKey key = Registry.ClassesRoot.CreateSubKey(protocolName);
-                key.SetValue("URL Protocol", "");
-                if (iconPath != null)
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(protocolName))
                 {
-                    // The ",1" suffix selects icon index 1 inside iconPath.
-                    key.CreateSubKey("DefaultIcon").SetValue("", $"{iconPath},1");
+                    key.SetValue("URL Protocol", "");
+                    if (iconPath != null)
+                    {
+                        // The ",1" suffix selects icon index 1 inside iconPath.
+                        using (RegistryKey icon = key.CreateSubKey("DefaultIcon"))
+                            icon.SetValue("", $"{iconPath},1");
+                    }
+                    // Quoted, so that a path or URL with spaces reaches exePath as one argument.
+                    using (RegistryKey command = key.CreateSubKey(@"shell\Open\command"))
+                        command.SetValue("", $"\"{exePath}\" \"%1\"");
                 }
-                key.CreateSubKey("shell").CreateSubKey("Open").CreateSubKey("command").SetValue("", $"{exePath} %1");
             }
             catch (Exception) {} // Not going to throw these up because they are non-critical
         }

@@ -67,6 +67,7 @@ namespace Launcher.Models
             udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             
             UdpSendToAllInterfaces(data, port, ref udpClient);
+            udpClient.Close();
         }
 
         public static int IPToInt(string ip)
@@ -216,10 +217,11 @@ namespace Launcher.Models
             {
                 try
                 {
-                    FileStream logWriter = File.OpenWrite(logPath);
-                    logWriter.Seek(0, SeekOrigin.End);
-                    logWriter.Write(msg, 0, msg.Length);
-                    logWriter.Close();
+                    using (FileStream logWriter = File.OpenWrite(logPath))
+                    {
+                        logWriter.Seek(0, SeekOrigin.End);
+                        logWriter.Write(msg, 0, msg.Length);
+                    }
                     break;
                 }
                 catch (IOException)
