@@ -351,6 +351,7 @@ namespace ObtaVio.Sources.Dialogs
         private void SetCheckboxes(object sender, SelectionChangedEventArgs e)
         {
             var p = (ProductDescription)e.AddedItems[0];
+            List<string> shownHardware = Hardware, shownSoftware = Software;
             if (ObtaVio.Models.Hardware.Values.ContainsKey(p.Id))
             {
                 Hardware = ObtaVio.Models.Hardware.Values[p.Id];
@@ -358,6 +359,11 @@ namespace ObtaVio.Sources.Dialogs
             else
             {
                 Hardware = ObtaVio.Models.Hardware.Values[Guid.Empty];
+            }
+            // Another list shows new, unticked boxes, so the ticks of the earlier list are dropped.
+            if (Hardware != shownHardware)
+            {
+                formData.Hardware.Clear();
             }
             // An empty list means the group is hidden and nothing can be ticked. The form data
             // then holds exactly one "None", replacing earlier ticks.
@@ -373,6 +379,10 @@ namespace ObtaVio.Sources.Dialogs
             else
             {
                 Software = ObtaVio.Models.Software.Values[Guid.Empty];
+            }
+            if (Software != shownSoftware)
+            {
+                formData.Software.Clear();
             }
             if(Software.Count <= 0)
             {
