@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Launcher.Connection;
@@ -15,6 +14,18 @@ namespace Security.Tests
     {
         [DllImport("libc")]
         private static extern void _exit(int status);
+
+        /// <summary>
+        /// The programs' listeners run until the process ends, and Mono aborts them at exit,
+        /// which their FailFast watch turns into a crash; so the process ends before that.
+        /// </summary>
+        internal static void EndProcessBeforeListenersAbort()
+        {
+            AppDomain.CurrentDomain.ProcessExit -= OnProcessExit;
+            AppDomain.CurrentDomain.ProcessExit += OnProcessExit;
+        }
+
+        private static void OnProcessExit(object sender, EventArgs e) => _exit(Environment.ExitCode);
 
         private static string ReadLog(string path, long from)
         {
@@ -40,18 +51,13 @@ namespace Security.Tests
             string received = $"Received {Command.StopClient} command from 127.0.0.1";
 
             DiscoveryService.Init(new string[0]);
-            // The service's listeners run until the process ends, and Mono aborts them at exit,
-            // which their FailFast watch turns into a crash; so the process ends before that.
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => _exit(Environment.ExitCode);
+            EndProcessBeforeListenersAbort();
             DateTime deadline = DateTime.Now.AddSeconds(5);
             bool sent = false;
             while (!sent && DateTime.Now < deadline)
             {
-                try
-                {
-                    sent = TcpConnection.SendCommand(new IPEndPoint(IPAddress.Loopback, Ports.TcpPort), Command.StopClient, new byte[200000]);
-                }
-                catch (SocketException)
+                sent = TcpConnection.SendCommand(new IPEndPoint(IPAddress.Loopback, Ports.TcpPort), Command.StopClient, new byte[200000]);
+                if (!sent)
                 {
                     // The service's listener starts on its own task and may not be up yet.
                     await Task.Delay(100);

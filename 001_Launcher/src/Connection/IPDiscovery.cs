@@ -22,8 +22,8 @@ namespace Launcher.Connection
         /// </param>
         public static void BroadcastCommand(string command, Action<UdpClient> afterSending = null)
         {
-            // The client is handed to afterSending and never disposed here, so the callback owns
-            // it and can read replies on the same socket.
+            // The client is handed to afterSending, which owns it and can read replies on the same
+            // socket; with no callback it is closed here.
             UdpClient globalSender = new UdpClient
             {
                 EnableBroadcast = true
@@ -35,6 +35,8 @@ namespace Launcher.Connection
             globalSender.MulticastLoopback = false;
             Utils.UdpSendToAllInterfaces(Encoding.ASCII.GetBytes(command), Ports.ClientCommandPort, ref globalSender);
             afterSending?.Invoke(globalSender);
+            if (afterSending == null)
+                globalSender.Close();
         }
 
         /// <summary>

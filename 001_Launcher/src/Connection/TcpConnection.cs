@@ -54,8 +54,7 @@ namespace Launcher.Connection
         /// </summary>
         private static void ListenForCommands()
         {
-            // Only one connection is handled at a time, and each is read and then left open
-            // without being closed here.
+            // Only one connection is handled at a time, and each is read and then closed.
             TcpListener tcpListener = new TcpListener(IPAddress.Any, Ports.TcpResponsePort);
             tcpListener.Server.ReceiveBufferSize = Ports.TcpBufferSize;
             tcpListener.Start();
@@ -65,27 +64,40 @@ namespace Launcher.Connection
             {
                 Utils.Log("Listening for TCP commands in launcher...");
                 TcpClient tcpClient = tcpListener.AcceptTcpClient();
-
-                byte[] commandBytes = new byte[sizeof(int)];
-                NetworkStream networkStream = tcpClient.GetStream();
-                // The first read is taken as the 4-byte command code; a short read leaves the rest
-                // of the bytes zero.
-                networkStream.Read(commandBytes, 0, sizeof(int));
-
-
-                // One Read call gives the payload, so a payload split across TCP segments arrives
-                // only in part.
-                int dataReceived = networkStream.Read(incomingBuffer, 0, Ports.TcpBufferSize);
-
-                Command command = (Command)BitConverter.ToInt32(commandBytes, 0);
-                IPEndPoint ip = (IPEndPoint)tcpClient.Client.RemoteEndPoint;
-                Utils.Log($"Received {command} command from {ip.Address}");
-
-                switch (command)
+                try
                 {
-                    case Command.ClientClosed:
-                        OnClientClosed(incomingBuffer, dataReceived, ip);
-                        break;
+                    byte[] commandBytes = new byte[sizeof(int)];
+                    NetworkStream networkStream = tcpClient.GetStream();
+                    // The first read is taken as the 4-byte command code; a short read leaves the rest
+                    // of the bytes zero.
+                    networkStream.Read(commandBytes, 0, sizeof(int));
+
+
+                    // The payload is read until the sender closes the connection, so one split
+                    // across TCP segments arrives whole.
+                    int dataReceived = 0, count;
+                    while ((count = networkStream.Read(incomingBuffer, dataReceived, Ports.TcpBufferSize - dataReceived)) > 0)
+                        dataReceived += count;
+
+                    Command command = (Command)BitConverter.ToInt32(commandBytes, 0);
+                    IPEndPoint ip = (IPEndPoint)tcpClient.Client.RemoteEndPoint;
+                    Utils.Log($"Received {command} command from {ip.Address}");
+
+                    switch (command)
+                    {
+                        case Command.ClientClosed:
+                            OnClientClosed(incomingBuffer, dataReceived, ip);
+                            break;
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is SocketException)
+                {
+                    // A peer that resets the connection mid-read ends only this connection.
+                    Utils.Log($"Reading a command failed: {e.Message}");
+                }
+                finally
+                {
+                    tcpClient.Close();
                 }
             }
         }
@@ -229,10 +241,10 @@ namespace Launcher.Connection
                     return false;
                 }
 
-                globalSender.EndConnect(asyncResult);
-
                 try
                 {
+                    // A refused connection throws here and is reported like a failed send.
+                    globalSender.EndConnect(asyncResult);
                     int packetSize = sizeof(int);
                     if (additionalData != null)
                     {
@@ -403,18 +415,21 @@ namespace Launcher.Connection
                     };
                     clientProcess.Exited += CheckForRemainingClients;
                     clientProcess.Start();
-                    _localProcesses.Add(clientProcess);
-
                     // A fresh local PC object is used as the key, so the lookup relies on
                     // ConnectedPC equality to find the same entry.
                     ConnectedPC localPC = ConnectionUtils.GetLocalPC();
-                    if (!RunningClients.ContainsKey(localPC))
+                    lock (_localProcesses)
                     {
-                        RunningClients.Add(localPC, new Dictionary<int, bool>());
+                        _localProcesses.Add(clientProcess);
+
+                        if (!RunningClients.ContainsKey(localPC))
+                        {
+                            RunningClients.Add(localPC, new Dictionary<int, bool>());
+                        }
+                        // Add throws on a duplicate instance; the exception is caught below and logged
+                        // as a start failure.
+                        RunningClients[localPC].Add(instanceNumber, true);
                     }
-                    // Add throws on a duplicate instance; the exception is caught below and logged
-                    // as a start failure.
-                    RunningClients[localPC].Add(instanceNumber, true);
 
                     // Launches are spaced 100 ms apart.
                     Thread.Sleep(100);
@@ -440,44 +455,57 @@ namespace Launcher.Connection
             // Raised by an exiting local process; the handler uses the process's own instance
             // number.
             ClientProcess clientProcess = (ClientProcess)sender;
-            _localProcesses.Remove(clientProcess);
-
             ConnectedPC localPC = ConnectionUtils.GetLocalPC();
-            // Unlike OnClientClosed, empty entries are not removed here and AreClientsRunning is
-            // not changed.
-            RunningClients[localPC].Remove(clientProcess.InstanceNumber);
+            lock (_localProcesses)
+            {
+                _localProcesses.Remove(clientProcess);
+
+                // KillAllClients may have dropped the entry meanwhile. As in OnClientClosed, an
+                // emptied entry is removed, and AreClientsRunning turns false when none is left.
+                if (!RunningClients.TryGetValue(localPC, out Dictionary<int, bool> instances))
+                    return;
+                instances.Remove(clientProcess.InstanceNumber);
+                if (instances.Count < 1 && RunningClients.Remove(localPC) && RunningClients.Count < 1)
+                    AreClientsRunning = false;
+            }
             ClientsStopped?.Invoke(null, new ClientStoppedEventArgs
             {
                 IP = localPC.ConnectionIP.Address.ToString(),
                 Instance = clientProcess.InstanceNumber
             });
+            clientProcess.Dispose();
         }
 
         public static void KillAllClients()
         {
             Utils.Log("Killing all the locals...");
-            foreach (Process _localProcess in _localProcesses)
+            lock (_localProcesses)
             {
-                if (_localProcess != null)
+                foreach (Process _localProcess in _localProcesses)
                 {
-                    if (!_localProcess.HasExited)
+                    if (_localProcess != null)
                     {
-                        // Exit events are detached first so that closing a process on purpose does
-                        // not run the cleanup and raise ClientsStopped.
-                        _localProcess.EnableRaisingEvents = false;
-                        _localProcess.Exited -= CheckForRemainingClients;
-                    }
+                        if (!_localProcess.HasExited)
+                        {
+                            // Exit events are detached first so that closing a process on purpose does
+                            // not run the cleanup and raise ClientsStopped.
+                            _localProcess.EnableRaisingEvents = false;
+                            _localProcess.Exited -= CheckForRemainingClients;
+                        }
 
-                    if (!_localProcess.HasExited)
-                    {
-                        _localProcess.CloseMainWindow();
-                        // WaitForExit has no timeout, so this blocks until each client closes its
-                        // main window.
-                        _localProcess.WaitForExit();
+                        if (!_localProcess.HasExited)
+                        {
+                            _localProcess.CloseMainWindow();
+                            // A client without a main window, or one that ignores the request, is
+                            // killed.
+                            if (!_localProcess.WaitForExit(5000))
+                                _localProcess.Kill();
+                        }
+                        _localProcess.Dispose();
                     }
                 }
+                _localProcesses.Clear();
             }
-            _localProcesses.Clear();
 
             Utils.Log("All units execute order 66!");
             // Stop goes to every distinct configured IP, whether or not a client was started
@@ -490,8 +518,11 @@ namespace Launcher.Connection
                 }
                 SendCommand(new IPEndPoint(address, Ports.TcpPort), Command.StopClient);
             }
-            AreClientsRunning = false;
-            RunningClients.Clear();
+            lock (_localProcesses)
+            {
+                AreClientsRunning = false;
+                RunningClients.Clear();
+            }
         }
 
         private static void SendCommand(TcpClient tcpClient, Command command)

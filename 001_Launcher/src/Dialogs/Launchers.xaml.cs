@@ -98,9 +98,10 @@ namespace Launcher.Dialogs
 
             LauncherMode = (int)CustomLauncherSettings.Singleton.LauncherMode;
 
-            // This is a static event, so the subscription holds a reference to this window until
-            // the finalizer removes it.
+            // This is a static event, so the subscription is removed when the window closes;
+            // otherwise it would keep the closed window alive.
             VrpnConfiguration.VrpnSettingsOpened += OnVrpnSettingsOpened;
+            Closed += (sender, e) => VrpnConfiguration.VrpnSettingsOpened -= OnVrpnSettingsOpened;
             DataContext = this;
 
             StateChanged += OnStateChanged;

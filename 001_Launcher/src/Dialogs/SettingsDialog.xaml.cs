@@ -66,6 +66,9 @@ namespace Launcher.Dialogs
                 if (result == System.Windows.Forms.DialogResult.Yes)
                 {
                     Save();
+                    // A tab that refused to save leaves the flag set; the dialog stays open.
+                    if (SettingsChanged)
+                        return;
                 }
                 else if (result == System.Windows.Forms.DialogResult.Cancel)
                 {
@@ -375,6 +378,7 @@ namespace Launcher.Dialogs
                     {
                         Utils.Log($"Failed to import settings: {exception.Message}");
                         Utils.Log($"StackTrace: {exception.StackTrace}");
+                        MessageBox.Show($"Failed to import settings: {exception.Message}");
                     }
                 }
             }

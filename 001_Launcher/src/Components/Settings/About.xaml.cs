@@ -96,6 +96,7 @@ namespace Launcher.Components.Settings
             {
                 WpfThemes.Dialogs.MessageBox.Show("Couldn't open document or link: " + path);
             }
+            runFile.Dispose();
         }
 
         #endregion

@@ -113,7 +113,9 @@ namespace Launcher.Components.Settings
 
             AvailableOutputModes = outputOptions;
             ConnectedPCs = new ObservableCollection<ConnectedPC>(IPDiscovery.Singleton.ConnectedPCs);
-            IPDiscovery.Singleton.ConnectedPCsUpdated += UpdateIps;
+            // Only a shown panel follows discovery, so a discarded one is not kept alive by it.
+            Loaded += (sender, e) => IPDiscovery.Singleton.ConnectedPCsUpdated += UpdateIps;
+            Unloaded += (sender, e) => IPDiscovery.Singleton.ConnectedPCsUpdated -= UpdateIps;
         }
 
         private void OpenAvatarPicker(object sender, RoutedEventArgs e)
@@ -211,10 +213,12 @@ namespace Launcher.Components.Settings
 
         private void OnDCChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is ClientInstanceSettings oldSettings)
+                oldSettings.OutputModeChanging -= SelectNewMaster;
             if (e.NewValue != null)
             {
                 ClientInstanceSettings settings = (ClientInstanceSettings)e.NewValue;
-                // Each new DataContext gets this handler, so a change of output mode on it is
+                // The DataContext shown holds this handler, so a change of output mode on it is
                 // forwarded as MasterOutputModeChanged.
                 settings.OutputModeChanging += SelectNewMaster;
                 // Only the first DataContext assigned picks the PC and builds the monitor list
@@ -279,8 +283,8 @@ namespace Launcher.Components.Settings
             if (ip != null && !ip.Equals("Auto"))
             {
                 IPEndPoint endpoint = new IPEndPoint(IPAddress.Parse(ip), Ports.TcpPort);
-                // Of the discovered PCs matching this IP on the TCP port, Offline ones sort first.
-                SelectedPC = IPDiscovery.Singleton.ConnectedPCs.Where(pc => object.Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == ConnectionStatus.Offline ? -1 : 1).FirstOrDefault();
+                // Of the discovered PCs matching this IP on the TCP port, Offline ones sort last.
+                SelectedPC = IPDiscovery.Singleton.ConnectedPCs.Where(pc => object.Equals(pc.ConnectionIP, endpoint)).OrderBy(pc => pc.Status == ConnectionStatus.Offline ? 1 : -1).FirstOrDefault();
             }
             else
             {
@@ -294,17 +298,16 @@ namespace Launcher.Components.Settings
             {
                 return;
             }
-            // NewMode here is the item's position in the combo, that is, the display order. The
-            // "Apply to all" button handler below sends OutputOption.Index instead.
-            OutputModeChanged?.Invoke(this, new OutputModeChangedEventArgs { NewMode = ((ComboBox)sender).Items.IndexOf(e.AddedItems[0]) });
+            // NewMode is the option's OutputOption.Index, as the "Apply to all" button handler below
+            // sends it, not its position in the combo.
+            OutputModeChanged?.Invoke(this, new OutputModeChangedEventArgs { NewMode = ((OutputOption)e.AddedItems[0]).Index });
         }
 
         private void UpdateMasterNode(object sender, RoutedEventArgs e)
         {
-            // If no DataContext is set yet, the sender is used as the context before the master
-            // index is read.
+            // With no settings shown yet there is no master index to report.
             if (DataContext == null)
-                DataContext = sender;
+                return;
 
             MasterNodeChanged?.Invoke(this, new MasterNodeChangedEventArgs { NewMasterIndex = ((ClientInstanceSettings)DataContext).Index });
         }
@@ -423,6 +426,7 @@ namespace Launcher.Components.Settings
                 {
                     var cfg = new ClientInstanceSettings(tempConfigPath);
                     settings.CopyViewSettings(cfg);
+                    p.Dispose();
                 };
             }
             catch (Win32Exception)

@@ -112,6 +112,13 @@ namespace Launcher.Components.Settings
             int change = Settings.Count - newNumber;
             if (change > 0)
             {
+                // This keeps the selected tab index inside the new range. For example, a selection
+                // of 5 with 3 instances becomes 2.
+                if (SelectedSettings >= newNumber)
+                {
+                    SelectedSettings = newNumber - 1;
+                }
+
                 for (int i = Settings.Count; i > newNumber; i--)
                 {
                     Settings.RemoveAt(i - 1);
@@ -119,13 +126,6 @@ namespace Launcher.Components.Settings
             }
             else if (change < 0)
             {
-                // This keeps the selected tab index inside the new range. For example, a selection
-                // of 5 with 3 instances becomes 2.
-                if (SelectedSettings > newNumber)
-                {
-                    SelectedSettings = newNumber - 1;
-                }
-
                 for (int i = Settings.Count; i < newNumber; i++)
                 {
                     Settings.Add(new ClientInstanceSettings(i, "lorvoVel") { OutputMode = output_mode });
@@ -208,7 +208,8 @@ namespace Launcher.Components.Settings
 
                         return group;
                     })
-                    .SelectMany((group) => group);
+                    .SelectMany((group) => group)
+                    .ToList();
 
                 foreach (ClientInstanceSettings setting in Settings.Where((s) => (s.OutputMode == (int)Output_Type.TWODEVICES
                 || s.OutputMode == (int)Output_Type.MONO

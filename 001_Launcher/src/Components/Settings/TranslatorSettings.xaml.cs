@@ -164,8 +164,13 @@ namespace Launcher.Components.Settings
             Func<string, float> FloatConverter = s => float.Parse(s, cultureInfo);
             Func<string, int> IntConverter = s => int.Parse(s, cultureInfo);
 
-            // With no config file the defaults stay and CollaboAutoStart is not read from the
-            // instance settings.
+            // Only the first instance is read; UpdateCollaboAutoStart writes the same value to
+            // all, so they are assumed equal. It is read before the file, so that a missing file
+            // keeps the instances' value. Throws if the list is empty, which the constructor
+            // catches.
+            CollaboAutoStart = CustomLauncherSettings.Singleton.InstanceSettings[0].CollaboAutoStart ? 1 : 0;
+
+            // With no config file the defaults stay.
             if (translatorConfigOutput == null || !File.Exists(translatorConfigOutput))
                 return;
 
@@ -176,7 +181,7 @@ namespace Launcher.Components.Settings
             if (doc == null || doc.FirstChild == null)
                 return;
 
-            var root = doc.FirstChild;
+            var root = doc.DocumentElement;
 
             var eyeNode = root.SelectSingleNode("Eye");
             FocalDistance = GetAttribute(eyeNode, "FocalDistance", FocalDistance, IntConverter);
@@ -187,11 +192,6 @@ namespace Launcher.Components.Settings
             MenuOffsetY = GetAttribute(menuNode, "OffsetY", MenuOffsetY, FloatConverter);
             MenuOffsetZ = GetAttribute(menuNode, "OffsetZ", MenuOffsetZ, FloatConverter);
             MenuScale = GetAttribute(menuNode, "Scale", MenuScale, FloatConverter);
-
-            // Only the first instance is read; UpdateCollaboAutoStart writes the same value to
-            // all, so they are assumed equal. Throws if the list is empty, which the constructor
-            // catches.
-            CollaboAutoStart = CustomLauncherSettings.Singleton.InstanceSettings[0].CollaboAutoStart ? 1 : 0;
         }
 
         private void SelectAll(object sender, RoutedEventArgs e) => (sender as TextBox).SelectAll();
@@ -263,9 +263,8 @@ namespace Launcher.Components.Settings
                 xmlDoc.AppendChild(newNode);
             }
 
-            // FirstChild is taken as the root; a file that starts with an XML declaration or a
-            // comment would put that node here instead of the element.
-            var root = xmlDoc.FirstChild;
+            // The root element, even when an XML declaration or a comment comes before it.
+            var root = xmlDoc.DocumentElement;
 
             var mEyeNode = root.SelectSingleNode("Eye");
             if (mEyeNode == null)
