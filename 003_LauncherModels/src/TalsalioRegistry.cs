@@ -17,7 +17,9 @@ namespace Launcher.Models
                 RegistryKey parent = key;
                 key = key.CreateSubKey(subkey, true);
                 if (parent != Registry.CurrentUser)
+                {
                     parent.Close();
+                }
             }
             return key;
         }

@@ -36,7 +36,9 @@ namespace Launcher.Connection
             Utils.UdpSendToAllInterfaces(Encoding.ASCII.GetBytes(command), Ports.ClientCommandPort, ref globalSender);
             afterSending?.Invoke(globalSender);
             if (afterSending == null)
+            {
                 globalSender.Close();
+            }
         }
 
         /// <summary>

@@ -463,10 +463,19 @@ namespace Launcher.Connection
                 // KillAllClients may have dropped the entry meanwhile. As in OnClientClosed, an
                 // emptied entry is removed, and AreClientsRunning turns false when none is left.
                 if (!RunningClients.TryGetValue(localPC, out Dictionary<int, bool> instances))
+                {
                     return;
+                }
                 instances.Remove(clientProcess.InstanceNumber);
-                if (instances.Count < 1 && RunningClients.Remove(localPC) && RunningClients.Count < 1)
-                    AreClientsRunning = false;
+                if (instances.Count < 1)
+                {
+                    RunningClients.Remove(localPC);
+
+                    if (RunningClients.Count < 1)
+                    {
+                        AreClientsRunning = false;
+                    }
+                }
             }
             ClientsStopped?.Invoke(null, new ClientStoppedEventArgs
             {
@@ -499,7 +508,9 @@ namespace Launcher.Connection
                             // A client without a main window, or one that ignores the request, is
                             // killed.
                             if (!_localProcess.WaitForExit(5000))
+                            {
                                 _localProcess.Kill();
+                            }
                         }
                         _localProcess.Dispose();
                     }

@@ -68,7 +68,9 @@ namespace Launcher.Dialogs
                     Save();
                     // A tab that refused to save leaves the flag set; the dialog stays open.
                     if (SettingsChanged)
+                    {
                         return;
+                    }
                 }
                 else if (result == System.Windows.Forms.DialogResult.Cancel)
                 {
