@@ -1054,10 +1054,10 @@ namespace Launcher.Models
             settings.Write("HMDMoveSpeed", HmdMoveSpeed.ToString());
             settings.Write("IpAddress", IpAddress);
 
-            settings.Write("IP", (CollabIp ?? "").ToString(), "Collaboration");
+            settings.Write("IP", CollabIp ?? "", "Collaboration");
             settings.Write("Port", CollabPort.ToString(), "Collaboration");
             settings.Write("Avatar", Avatar.ToString(), "Collaboration");
-            settings.Write("Name", (CollabName ?? "").ToString(), "Collaboration");
+            settings.Write("Name", CollabName ?? "", "Collaboration");
             settings.Write("CollaboHand", CollaboHand.ToString(), "Collaboration");
             // Only the four teacher avatar types save Hand as 1; every other avatar saves 0.
             if (Avatar == (int)Utils.AvatarType.Teacher1Avatar

@@ -41,7 +41,7 @@ namespace Launcher.Models{
         {
             // Starts the client with the -showDisplays 10000 arguments. The client executable is
             // resolved relative to this assembly's folder, in ..\Client.
-            string arguments = string.Format(" -showDisplays 10000");
+            string arguments = " -showDisplays 10000";
             string clientPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"..\Client\moreViz.exe");
             try
             {

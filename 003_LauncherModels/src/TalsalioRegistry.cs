@@ -32,7 +32,7 @@ namespace Launcher.Models
         {
             if (OpenClientRegistry().GetValue(SteamVRPath) == null)
             {
-                OpenClientRegistry().SetValue(@"SteamVRPath", @"C:\Program Files (x86)\Steam\steamapps\common\SteamVR\bin\win64\vrmonitor.exe");
+                OpenClientRegistry().SetValue(SteamVRPath, @"C:\Program Files (x86)\Steam\steamapps\common\SteamVR\bin\win64\vrmonitor.exe");
                 LauncherSettings.Singleton.SteamVRPath = @"C:\Program Files (x86)\Steam\steamapps\common\SteamVR\bin\win64\vrmonitor.exe";
             }
         }
