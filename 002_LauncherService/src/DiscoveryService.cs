@@ -41,8 +41,8 @@ namespace LauncherService
 
         private static void ListenForCommands()
         {
-            var listener = new TcpListener(IPAddress.Any, Launcher.Models.Ports.TcpPort);
-            listener.Server.ReceiveBufferSize = Launcher.Models.Ports.TcpBufferSize;
+            var listener = new TcpListener(IPAddress.Any, Ports.TcpPort);
+            listener.Server.ReceiveBufferSize = Ports.TcpBufferSize;
             listener.Start();
 
             while (true)
@@ -135,7 +135,7 @@ namespace LauncherService
                 byte[] buffer;
                 try
                 {
-                    remoteEndPoint = new System.Net.IPEndPoint(IPAddress.Any, Launcher.Models.Ports.UdpCommandPort);
+                    remoteEndPoint = new IPEndPoint(IPAddress.Any, Ports.UdpCommandPort);
                     buffer = udpClient.Receive(ref remoteEndPoint);
                 }
                 catch (SocketException)
@@ -229,12 +229,6 @@ namespace LauncherService
             try
             {
                 settings = JsonConvert.DeserializeObject<ClientInstanceSettings[]>(json);
-            }
-            catch (AggregateException)
-            {
-                Utils.Log("Couldn't deserialize settings.");
-                Utils.Log(json);
-                throw;
             }
             catch
             {
@@ -485,7 +479,7 @@ namespace LauncherService
 
 
             udpClient = new UdpClient { EnableBroadcast = true };
-            udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, Launcher.Models.Ports.UdpCommandPort));
+            udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, Ports.UdpCommandPort));
 
 
             commandListener = Task.Run(ListenForCommands);
@@ -496,14 +490,12 @@ namespace LauncherService
 
         static void GlobalUnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = (Exception)e.ExceptionObject;
+            Exception ex = (Exception)e.ExceptionObject;
             Utils.Log(ex.Message + "\n" + ex.StackTrace);
         }
         static void GlobalThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = e.Exception;
+            Exception ex = e.Exception;
             Utils.Log(ex.Message + "\n" + ex.StackTrace);
         }
     }
