@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -13,8 +12,6 @@ namespace ObtaVio {
 	/// </summary>
 	public partial class App : Application {
 		protected override void OnStartup(StartupEventArgs e) {
-			string assemblyName = Assembly.GetExecutingAssembly().FullName;
-
 			Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
 			AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 

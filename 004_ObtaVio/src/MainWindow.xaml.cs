@@ -26,8 +26,6 @@ namespace ObtaVio {
 
 			Loaded += (sender, args) => {
 				LoadProducts();
-
-				return;
 			};
 
 			LicenseController.Updated += new UpdateLicenseHandler(() => {

@@ -13,7 +13,7 @@ namespace ObtaVio.Logging {
 			foreach (var arg in logger.Format.Split(';')) {
 				switch (arg) {
 					case "{DATETIME}":
-						format += $"[{{0}}] ";
+						format += "[{0}] ";
 						break;
 
 					case "{MACHINENAME}":
@@ -21,14 +21,14 @@ namespace ObtaVio.Logging {
 						break;
 
 					case "{ASSEMBLY}":
-						format += $"{{2}} ";
+						format += "{2} ";
 						// Only {ASSEMBLY} selects Write3, which supplies the third argument. If
 						// the token appears twice, each entry is written twice.
 						WriteLog += Write3;
 						break;
 
 					case "{MESSAGE}":
-						format += $"{{1}} ";
+						format += "{1} ";
 						break;
 
 					default:

@@ -11,13 +11,13 @@ namespace ObtaVio.Logging {
 		public string Message { get; private set; }
 		public string CallingAssembly { get; private set; }
 
-		public LogEntry(string callingAssembly, string line, params object[] paremeters) {
+		public LogEntry(string callingAssembly, string line, params object[] parameters) {
 			// With no parameters the line is used verbatim, so braces in text such as exception
 			// output do not break string.Format.
-			if (paremeters == null || paremeters.Length < 1) {
+			if (parameters == null || parameters.Length < 1) {
 				Message = line;
 			} else {
-				Message = string.Format(line, paremeters);
+				Message = string.Format(line, parameters);
 			}
 
 			CallingAssembly = callingAssembly;

@@ -11,7 +11,7 @@ namespace ObtaVio.Sources.Models
         public static string CompanyName { get; private set; }
         public static string ProductName { get; private set; }
         public static string StoreUrl { get; private set; }
-        public static System.Guid CompanyId { get; private set; }
+        public static Guid CompanyId { get; private set; }
         public static List<LogElement> Loggers { get; private set; }
         public static string ServerUrl { get; set; }
         public static string TermsUrl { get; private set; }
