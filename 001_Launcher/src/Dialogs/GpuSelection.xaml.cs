@@ -52,12 +52,12 @@ namespace Launcher.Dialogs
         {
             // The path is relative, so it resolves against the process's current directory. If the
             // launcher starts from a different directory, the guide is not found.
-            string manualPath = $"..\\Documents\\obtaVio GPU Configuration Guide.pdf";
+            string manualPath = "..\\Documents\\obtaVio GPU Configuration Guide.pdf";
             try
             {
                 Process.Start(manualPath);
-}
-            catch (Win32Exception _)
+            }
+            catch (Win32Exception)
             {
                 MessageBox.Show($"Couldn't find manual file for NVidia Quadro setup in {manualPath}");
             }

@@ -223,7 +223,7 @@ namespace Launcher.Dialogs
             {
                 Process.Start(pdfPath);
             }
-            catch (Win32Exception _)
+            catch (Win32Exception)
             {
                 MessageBox.Show($"Could not start the PDF guide in {pdfPath}. Please make sure you haven't moved the executable anywhere");
             }

@@ -1,5 +1,4 @@
 using Launcher.Models;
-using Launcher.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -12,7 +12,7 @@ namespace Launcher.Models
 {
     internal class CustomLauncherSettings : LauncherSettings
     {
-        public static CustomLauncherSettings Singleton { get; private set; }
+        public static new CustomLauncherSettings Singleton { get; private set; }
 
         static CustomLauncherSettings()
         {

@@ -462,7 +462,7 @@ namespace Launcher.Components.Settings
         /// Enter clears keyboard focus, which commits the TextBox binding, since a TextBox updates
         /// its source on LostFocus by default.
         /// </summary>
-        private void KeyDownEvent(object sender, KeyEventArgs e)
+        private void CommitOnEnter(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Enter)
             {
