@@ -229,9 +229,9 @@ namespace Launcher.Connection
         {
             // Wire format: 4-byte length covering the command and data, then the 4-byte command,
             // then the data. For 8 bytes of data the header is 12.
-            using (TcpClient globalSender = new TcpClient { SendTimeout = 200 })
+            using (TcpClient tcpClient = new TcpClient { SendTimeout = 200 })
             {
-                IAsyncResult asyncResult = globalSender.BeginConnect(ip.Address, ip.Port, null, null);
+                IAsyncResult asyncResult = tcpClient.BeginConnect(ip.Address, ip.Port, null, null);
                 // Connecting is bounded at 200 ms; on timeout false is returned without waiting
                 // longer.
                 bool success = asyncResult.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(200));
@@ -244,18 +244,18 @@ namespace Launcher.Connection
                 try
                 {
                     // A refused connection throws here and is reported like a failed send.
-                    globalSender.EndConnect(asyncResult);
+                    tcpClient.EndConnect(asyncResult);
                     int packetSize = sizeof(int);
                     if (additionalData != null)
                     {
                         packetSize += additionalData.Length;
                     }
-                    SendSizeHeader(globalSender, packetSize);
-                    SendCommand(globalSender, command);
+                    SendSizeHeader(tcpClient, packetSize);
+                    SendCommand(tcpClient, command);
 
                     if (additionalData != null)
                     {
-                        globalSender.GetStream().Write(additionalData, 0, additionalData.Length);
+                        tcpClient.GetStream().Write(additionalData, 0, additionalData.Length);
                     }
                 }
                 catch (Exception e)
@@ -490,29 +490,29 @@ namespace Launcher.Connection
             Utils.Log("Killing all the locals...");
             lock (_localProcesses)
             {
-                foreach (Process _localProcess in _localProcesses)
+                foreach (Process localProcess in _localProcesses)
                 {
-                    if (_localProcess != null)
+                    if (localProcess != null)
                     {
-                        if (!_localProcess.HasExited)
+                        if (!localProcess.HasExited)
                         {
                             // Exit events are detached first so that closing a process on purpose does
                             // not run the cleanup and raise ClientsStopped.
-                            _localProcess.EnableRaisingEvents = false;
-                            _localProcess.Exited -= CheckForRemainingClients;
+                            localProcess.EnableRaisingEvents = false;
+                            localProcess.Exited -= CheckForRemainingClients;
                         }
 
-                        if (!_localProcess.HasExited)
+                        if (!localProcess.HasExited)
                         {
-                            _localProcess.CloseMainWindow();
+                            localProcess.CloseMainWindow();
                             // A client without a main window, or one that ignores the request, is
                             // killed.
-                            if (!_localProcess.WaitForExit(5000))
+                            if (!localProcess.WaitForExit(5000))
                             {
-                                _localProcess.Kill();
+                                localProcess.Kill();
                             }
                         }
-                        _localProcess.Dispose();
+                        localProcess.Dispose();
                     }
                 }
                 _localProcesses.Clear();

@@ -146,12 +146,12 @@ namespace Launcher.Dialogs
 
         private void OpenAvatarPicker(object sender, RoutedEventArgs e)
         {
-            AvatarPickerWindow aWin = new AvatarPickerWindow(CollaboAvatar);
+            AvatarPickerWindow avatarPicker = new AvatarPickerWindow(CollaboAvatar);
             // The avatar only changes when the picker returns true; cancelling keeps the previous
             // index.
-            if(aWin.ShowDialog() == true)
+            if(avatarPicker.ShowDialog() == true)
             {
-                CollaboAvatar = aWin.SelectedIndex;
+                CollaboAvatar = avatarPicker.SelectedIndex;
             }
         }
 

@@ -290,16 +290,16 @@ namespace Launcher.Dialogs
                 Directory.CreateDirectory(backupDirBase);
                 // Picks the first unused index, so existing backups are never overwritten. For
                 // example, with clients_0 and clients_1 present, this export goes to clients_2.
-                int numClients = 0;
-                while (Directory.Exists(GetIniBackupDir(numClients)))
+                int backupIndex = 0;
+                while (Directory.Exists(GetIniBackupDir(backupIndex)))
                 {
-                    numClients++;
+                    backupIndex++;
                 }
 
                 // The index is stored in the settings before serialization so that an import can
                 // locate this backup folder.
-                CustomLauncherSettings.Singleton.ClientLocation = numClients;
-                var thisBackupDir = GetIniBackupDir(numClients);
+                CustomLauncherSettings.Singleton.ClientLocation = backupIndex;
+                var thisBackupDir = GetIniBackupDir(backupIndex);
                 Directory.CreateDirectory(thisBackupDir);
                 for (var i = 0; i < CustomLauncherSettings.Singleton.NumberOfInstances; i++)
                 {
@@ -347,8 +347,8 @@ namespace Launcher.Dialogs
                         var jObject = JObject.Parse(file);
                         // A file without an InstanceSettings key makes the indexer return null,
                         // which throws here and is only logged by the catch below.
-                        var iSettingsString = jObject["InstanceSettings"].ToString();
-                        var iSettings = JsonConvert.DeserializeObject<List<ClientInstanceSettings>>(iSettingsString);
+                        var instanceSettingsJson = jObject["InstanceSettings"].ToString();
+                        var instanceSettings = JsonConvert.DeserializeObject<List<ClientInstanceSettings>>(instanceSettingsJson);
                         
                         var newSettings = JsonConvert.DeserializeObject<CustomLauncherSettings>(file);
                         
@@ -356,7 +356,7 @@ namespace Launcher.Dialogs
                         // settings. All other imported fields reach disk only through the file
                         // writes that follow a Yes.
                         CustomLauncherSettings.Singleton.ClientLocation = newSettings.ClientLocation;
-                        CustomLauncherSettings.Singleton.InstanceSettings = iSettings;
+                        CustomLauncherSettings.Singleton.InstanceSettings = instanceSettings;
 
 
                         var result = MessageBox.Show("Restart launcher to apply changes?",

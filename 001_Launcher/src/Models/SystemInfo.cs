@@ -127,25 +127,25 @@ namespace Launcher.Models
             // With several processors the loop keeps only the last one's values.
             using (ManagementObjectSearcher mosSystem = new ManagementObjectSearcher("select Name, MaxClockSpeed, NumberOfCores, Manufacturer from Win32_Processor"))
             {
-                foreach (var process in mosSystem.Get())
+                foreach (var element in mosSystem.Get())
                 {
-                    ProcessorName = (string)process["Name"];
-                    MaxClockSpeed = (uint)process["MaxClockSpeed"];
-                    NumberOfCores = (uint)process["NumberOfCores"];
-                    ProcessorManufacturer = (string)process["Manufacturer"];
+                    ProcessorName = (string)element["Name"];
+                    MaxClockSpeed = (uint)element["MaxClockSpeed"];
+                    NumberOfCores = (uint)element["NumberOfCores"];
+                    ProcessorManufacturer = (string)element["Manufacturer"];
                 }
             }
 
             Utils.Log("System info");
             using (ManagementObjectSearcher mosSystem = new ManagementObjectSearcher("select Manufacturer, Name, NumberOfLogicalProcessors, TotalPhysicalMemory from Win32_ComputerSystem"))
             {
-                foreach (var process in mosSystem.Get())
+                foreach (var element in mosSystem.Get())
                 {
-                    SystemManufacturer = (string)process["Manufacturer"];
-                    SystemName = (string)process["Name"];
-                    NumberOfLogicalProcessors = (uint)process["NumberOfLogicalProcessors"];
+                    SystemManufacturer = (string)element["Manufacturer"];
+                    SystemName = (string)element["Name"];
+                    NumberOfLogicalProcessors = (uint)element["NumberOfLogicalProcessors"];
                     // Stored in GB for usual sizes, e.g. 17179869184 bytes gives 16.
-                    TotalPhysicalMemory = ToGBConverter((IConvertible)process["TotalPhysicalMemory"]);
+                    TotalPhysicalMemory = ToGBConverter((IConvertible)element["TotalPhysicalMemory"]);
                 }
             }
 
@@ -153,10 +153,10 @@ namespace Launcher.Models
             Utils.Log("OS Info");
             using (ManagementObjectSearcher os = new ManagementObjectSearcher("select Caption, OSArchitecture from Win32_OperatingSystem"))
             {
-                foreach (var process in os.Get())
+                foreach (var element in os.Get())
                 {
-                    OS = (string)process["Caption"];
-                    OSArchitecture = (string)process["OSArchitecture"];
+                    OS = (string)element["Caption"];
+                    OSArchitecture = (string)element["OSArchitecture"];
                 }
             }
 
@@ -167,20 +167,20 @@ namespace Launcher.Models
                 // A GPU whose fields fail to read or parse is skipped, so the list can be shorter
                 // than the WMI count.
                 GPUInformation = new List<GPUInformation>(gpus.Count);
-                foreach (var process in gpus)
+                foreach (var element in gpus)
                 {
                     try
                     {
-                        var DriverDate = (string)process["DriverDate"];
+                        var driverDate = (string)element["DriverDate"];
                         // The driver date is a CIM datetime; only the part before the dot,
                         // yyyyMMddHHmmss, is parsed, with a fixed culture.
-                        DriverDate = DriverDate.Substring(0, DriverDate.IndexOf('.'));
+                        driverDate = driverDate.Substring(0, driverDate.IndexOf('.'));
                         GPUInformation.Add(new GPUInformation
                         {
-                            Name = (string)process["Caption"],
-                            DriverDate = DateTime.ParseExact(DriverDate, "yyyyMMddHHmmss", new CultureInfo("en-US")),
-                            DriverVersion = (string)process["DriverVersion"],
-                            VideoArchitecture = (VideoArchitecture)(UInt16)process["VideoArchitecture"],
+                            Name = (string)element["Caption"],
+                            DriverDate = DateTime.ParseExact(driverDate, "yyyyMMddHHmmss", new CultureInfo("en-US")),
+                            DriverVersion = (string)element["DriverVersion"],
+                            VideoArchitecture = (VideoArchitecture)(UInt16)element["VideoArchitecture"],
                         });
                     }
                     catch (Exception)

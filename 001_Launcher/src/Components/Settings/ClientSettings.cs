@@ -26,12 +26,7 @@ namespace Launcher.Components.Settings
     public partial class ClientSettings : UserControl
     {
         public static readonly DependencyProperty MonitorEntriesProperty = DependencyProperty.Register("MonitorEntries", typeof(ComboBoxItem[]), typeof(ClientSettings), new PropertyMetadata(new ComboBoxItem[0]));
-        /// <summary>
-        /// Registered under the name "ConnectedPCs" rather than the field's name, because the XAML
-        /// binds to ConnectedPCs; the registered name must stay equal to the CLR property name and
-        /// binding path.
-        /// </summary>
-        public static readonly DependencyProperty ComputerIpsProperty = DependencyProperty.Register("ConnectedPCs", typeof(ObservableCollection<ConnectedPC>), typeof(ClientSettings), new PropertyMetadata());
+        public static readonly DependencyProperty ConnectedPCsProperty = DependencyProperty.Register("ConnectedPCs", typeof(ObservableCollection<ConnectedPC>), typeof(ClientSettings), new PropertyMetadata());
         public static readonly DependencyProperty AvailableOutputModesProperty = DependencyProperty.Register("AvailableOutputModes", typeof(List<OutputOption>), typeof(ClientSettings), new PropertyMetadata());
         public static readonly DependencyProperty SelectedPCProperty = DependencyProperty.Register("SelectedPC", typeof(ConnectedPC), typeof(ClientSettings), new PropertyMetadata());
         public static readonly DependencyProperty DisplayIndexProperty = DependencyProperty.Register("DisplayIndex", typeof(int), typeof(ClientSettings), new PropertyMetadata());
@@ -66,8 +61,8 @@ namespace Launcher.Components.Settings
 
         public ObservableCollection<ConnectedPC> ConnectedPCs
         {
-            get { return (ObservableCollection<ConnectedPC>)GetValue(ComputerIpsProperty); }
-            set { SetValue(ComputerIpsProperty, value); }
+            get { return (ObservableCollection<ConnectedPC>)GetValue(ConnectedPCsProperty); }
+            set { SetValue(ConnectedPCsProperty, value); }
         }
 
         public List<OutputOption> AvailableOutputModes
@@ -104,7 +99,7 @@ namespace Launcher.Components.Settings
         public string[] PixelDensities { get; set; } = { "50%", "75%", "100% (default)", "125%", "150%", "175%", "200%" };
         public string[] OpenXRControllerRenderModels { get; set; } = { "Mixed Reality", "None", "Quest2", "Quest3" };
 
-        bool isFirstopen = true;
+        bool isFirstOpen = true;
         public ClientSettings()
         {
             Utils.Log($"Initializing {GetType().Name}...");
@@ -123,11 +118,11 @@ namespace Launcher.Components.Settings
             if (DataContext == null)
                 return;
 
-            dynamic i = DataContext;
-            AvatarPickerWindow dlg = new AvatarPickerWindow(i.Avatar);
+            dynamic settings = DataContext;
+            AvatarPickerWindow dlg = new AvatarPickerWindow(settings.Avatar);
             if (dlg.ShowDialog() == true)
             {
-                i.Avatar = dlg.SelectedIndex;
+                settings.Avatar = dlg.SelectedIndex;
             }
         }
 
@@ -223,11 +218,11 @@ namespace Launcher.Components.Settings
                 settings.OutputModeChanging += SelectNewMaster;
                 // Only the first DataContext assigned picks the PC and builds the monitor list
                 // here; later ones do so when the PC list's selection changes.
-                if (isFirstopen)
+                if (isFirstOpen)
                 {
                     SetSelectedPC(settings.IpAddress);
                     UpdateScreenEntries();
-                    isFirstopen = !isFirstopen;
+                    isFirstOpen = !isFirstOpen;
                 }
 
                 // OutputMode holds OutputOption.Index, while the combo is ordered by
@@ -256,7 +251,7 @@ namespace Launcher.Components.Settings
             // written back here.
             DisplayIndex = ((ComboBox)sender).Items.IndexOf(e.AddedItems[0]);
 
-            int prevmode = settings.OutputMode;
+            int previousMode = settings.OutputMode;
             // Maps the display position back to an OutputOption.Index, the reverse of the lookup
             // in OnDCChanged.
             settings.OutputMode = AvailableOutputModes.Where(om => om.DisplayOrderIndex == DisplayIndex).ToList().FirstOrDefault().Index;
@@ -270,7 +265,7 @@ namespace Launcher.Components.Settings
 
             // Marks settings dirty only on a real change, so reselecting the same mode or the
             // selection set from DataContext does not count as an edit.
-            if(prevmode != settings.OutputMode)
+            if(previousMode != settings.OutputMode)
             {
                 SettingsChanged();
             }

@@ -104,7 +104,7 @@ namespace Launcher.Components.Settings
 
             // New instances copy the output mode of the first instance, so a grown list keeps one
             // mode.
-            int output_mode = Settings.First().OutputMode;
+            int outputMode = Settings.First().OutputMode;
 
             // A positive change means shrinking and a negative one means growing. Example: with 4
             // instances and an input of 2, the change is 2 and indexes 3 and then 2 are removed
@@ -128,7 +128,7 @@ namespace Launcher.Components.Settings
             {
                 for (int i = Settings.Count; i < newNumber; i++)
                 {
-                    Settings.Add(new ClientInstanceSettings(i, "lorvoVel") { OutputMode = output_mode });
+                    Settings.Add(new ClientInstanceSettings(i, "lorvoVel") { OutputMode = outputMode });
                 }
             }
         }
@@ -235,10 +235,10 @@ namespace Launcher.Components.Settings
                 setting.IsMasterNode = true;
             }
 
-            ClientInstanceSettings _cavePort = settings.Where((s) => s.Index == e.NewMasterIndex).First();
+            ClientInstanceSettings newMaster = settings.Where((s) => s.Index == e.NewMasterIndex).First();
             // The other members of the chosen node's (OutputMode, CavePort) group lose master
             // status, so the chosen node stays the group's single master.
-            foreach(ClientInstanceSettings setting in Settings.Where((s) => (s.Index != e.NewMasterIndex && s.CavePort == _cavePort.CavePort && s.OutputMode == _cavePort.OutputMode)).ToList().Except(availableSettings).ToList())
+            foreach(ClientInstanceSettings setting in Settings.Where((s) => (s.Index != e.NewMasterIndex && s.CavePort == newMaster.CavePort && s.OutputMode == newMaster.OutputMode)).ToList().Except(availableSettings).ToList())
             {
                 setting.IsMasterNode = false;
             }
@@ -389,9 +389,9 @@ namespace Launcher.Components.Settings
 
             // This works like OnMasterNodeChanged, with e.Index naming the instance whose mode
             // changed. First() throws if no instance has that index.
-            ClientInstanceSettings _cavePort = settings.Where((s) => s.Index == e.Index).First();
+            ClientInstanceSettings changedSettings = settings.Where((s) => s.Index == e.Index).First();
             // Only this instance's former group peers outside the always-master modes are demoted.
-            foreach (ClientInstanceSettings setting in Settings.Where((s) => (s.Index != e.Index && s.CavePort == _cavePort.CavePort && s.OutputMode == _cavePort.OutputMode)).ToList().Except(masteredSettings).ToList())
+            foreach (ClientInstanceSettings setting in Settings.Where((s) => (s.Index != e.Index && s.CavePort == changedSettings.CavePort && s.OutputMode == changedSettings.OutputMode)).ToList().Except(masteredSettings).ToList())
             {
                 setting.IsMasterNode = false;
             }
@@ -436,13 +436,13 @@ namespace Launcher.Components.Settings
 
         private void UpdateFrameLockToAllInstances(object sender, FrameLockChangedEventArgs e)
         {
-            List<ClientInstanceSettings> tmp = Settings.ToList();
+            List<ClientInstanceSettings> settings = Settings.ToList();
 
-            if (tmp.Count > 0)
+            if (settings.Count > 0)
             {
                 // The ToList is needed only to run the lambda, which sets FrameLock on every
                 // instance.
-                _ = tmp.Select((setting) =>
+                _ = settings.Select((setting) =>
                 {
                     setting.FrameLock = e.FrameLock;
                     return setting;

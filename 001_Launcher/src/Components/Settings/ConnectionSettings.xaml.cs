@@ -390,14 +390,12 @@ namespace Launcher.Components.Settings
 
         private void CheckService()
         {
-            // Always zero here, so only the process count decides the first check.
-            int error = 0;
             string detail = "The moreViz Launcher could not detect any obtaVio Launcher Services running. Attempt to start the obtaVio Launcher Service now? (recommended)";
             string caption = "Discovery service is not running";
             string footer = null;
 
             Process[] processes = Process.GetProcessesByName("TALSALIOLauncherService");
-            if (error == 0 && processes.Length >= 1)
+            if (processes.Length >= 1)
             {
                 // service already running. Ignore.
                 return;
@@ -443,9 +441,9 @@ namespace Launcher.Components.Settings
                         registerer.Kill();
                     }
                 }
-                catch (System.ComponentModel.Win32Exception error1)
+                catch (System.ComponentModel.Win32Exception exception)
                 {
-                    Utils.Log("Couldn't start " + Path.GetFullPath(registererInfo.FileName) + ": " + error1.Message + "\nWorking directory: " + Directory.GetCurrentDirectory());
+                    Utils.Log("Couldn't start " + Path.GetFullPath(registererInfo.FileName) + ": " + exception.Message + "\nWorking directory: " + Directory.GetCurrentDirectory());
                     WpfThemes.Dialogs.MessageBox.Show("Couldn't start "
                         + Path.GetFullPath(registererInfo.FileName)
                         + " to stop the running service. Please make sure the path is correct and the executable hasn't been moved from its folder"
@@ -461,9 +459,9 @@ namespace Launcher.Components.Settings
                         Utils.Log("Starting discovery service...");
                         Process.Start(nameServiceInfo);
                     }
-                    catch (System.ComponentModel.Win32Exception error2)
+                    catch (System.ComponentModel.Win32Exception exception)
                     {
-                        Utils.Log("Couldn't start " + Path.GetFullPath(nameServiceInfo.FileName) + ": " + error2.Message + "\nWorking directory: " + Directory.GetCurrentDirectory());
+                        Utils.Log("Couldn't start " + Path.GetFullPath(nameServiceInfo.FileName) + ": " + exception.Message + "\nWorking directory: " + Directory.GetCurrentDirectory());
                         WpfThemes.Dialogs.MessageBox.Show("Couldn't start "
                             + Path.GetFullPath(nameServiceInfo.FileName)
                             + ". Please make sure the path is correct and the executable hasn't been moved from its folder"

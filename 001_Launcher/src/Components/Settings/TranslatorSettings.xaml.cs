@@ -161,8 +161,8 @@ namespace Launcher.Components.Settings
 
         private void LoadSettings()
         {
-            Func<string, float> FloatConverter = s => float.Parse(s, cultureInfo);
-            Func<string, int> IntConverter = s => int.Parse(s, cultureInfo);
+            Func<string, float> floatConverter = s => float.Parse(s, cultureInfo);
+            Func<string, int> intConverter = s => int.Parse(s, cultureInfo);
 
             // Only the first instance is read; UpdateCollaboAutoStart writes the same value to
             // all, so they are assumed equal. It is read before the file, so that a missing file
@@ -184,14 +184,14 @@ namespace Launcher.Components.Settings
             var root = doc.DocumentElement;
 
             var eyeNode = root.SelectSingleNode("Eye");
-            FocalDistance = GetAttribute(eyeNode, "FocalDistance", FocalDistance, IntConverter);
-            EyeSeparation = GetAttribute(eyeNode, "Separation", EyeSeparation, IntConverter);
+            FocalDistance = GetAttribute(eyeNode, "FocalDistance", FocalDistance, intConverter);
+            EyeSeparation = GetAttribute(eyeNode, "Separation", EyeSeparation, intConverter);
 
             var menuNode = root.SelectSingleNode("Menu");
-            MenuOffsetX = GetAttribute(menuNode, "OffsetX", MenuOffsetX, FloatConverter);
-            MenuOffsetY = GetAttribute(menuNode, "OffsetY", MenuOffsetY, FloatConverter);
-            MenuOffsetZ = GetAttribute(menuNode, "OffsetZ", MenuOffsetZ, FloatConverter);
-            MenuScale = GetAttribute(menuNode, "Scale", MenuScale, FloatConverter);
+            MenuOffsetX = GetAttribute(menuNode, "OffsetX", MenuOffsetX, floatConverter);
+            MenuOffsetY = GetAttribute(menuNode, "OffsetY", MenuOffsetY, floatConverter);
+            MenuOffsetZ = GetAttribute(menuNode, "OffsetZ", MenuOffsetZ, floatConverter);
+            MenuScale = GetAttribute(menuNode, "Scale", MenuScale, floatConverter);
         }
 
         private void SelectAll(object sender, RoutedEventArgs e) => (sender as TextBox).SelectAll();
@@ -266,32 +266,32 @@ namespace Launcher.Components.Settings
             // The root element, even when an XML declaration or a comment comes before it.
             var root = xmlDoc.DocumentElement;
 
-            var mEyeNode = root.SelectSingleNode("Eye");
-            if (mEyeNode == null)
+            var eyeNode = root.SelectSingleNode("Eye");
+            if (eyeNode == null)
             {
-                mEyeNode = xmlDoc.CreateElement("Eye");
-                root.AppendChild(mEyeNode);
+                eyeNode = xmlDoc.CreateElement("Eye");
+                root.AppendChild(eyeNode);
             }
 
             // Adds 0.5 before truncating so a fractional value rounds to nearest, e.g. 24.6 + 0.5
             // = 25.1 -> 25. FocalDistance is already an int, so the result is unchanged for
             // non-negative values.
             var focalDistance = (int)(FocalDistance + roundUpper);
-            SetXmlAttribute("FocalDistance", focalDistance.ToString(cultureInfo), mEyeNode);
+            SetXmlAttribute("FocalDistance", focalDistance.ToString(cultureInfo), eyeNode);
             var eyeSeparation = (int)(EyeSeparation + roundUpper);
-            SetXmlAttribute("Separation", eyeSeparation.ToString(cultureInfo), mEyeNode);
+            SetXmlAttribute("Separation", eyeSeparation.ToString(cultureInfo), eyeNode);
 
-            var mMenuNode = root.SelectSingleNode("Menu");
-            if (mMenuNode == null)
+            var menuNode = root.SelectSingleNode("Menu");
+            if (menuNode == null)
             {
-                mMenuNode = xmlDoc.CreateElement("Menu");
-                root.AppendChild(mMenuNode);
+                menuNode = xmlDoc.CreateElement("Menu");
+                root.AppendChild(menuNode);
             }
 
-            SetXmlAttribute("OffsetX", MenuOffsetX.ToString(cultureInfo), mMenuNode);
-            SetXmlAttribute("OffsetY", MenuOffsetY.ToString(cultureInfo), mMenuNode);
-            SetXmlAttribute("OffsetZ", MenuOffsetZ.ToString(cultureInfo), mMenuNode);
-            SetXmlAttribute("Scale", MenuScale.ToString(cultureInfo), mMenuNode);
+            SetXmlAttribute("OffsetX", MenuOffsetX.ToString(cultureInfo), menuNode);
+            SetXmlAttribute("OffsetY", MenuOffsetY.ToString(cultureInfo), menuNode);
+            SetXmlAttribute("OffsetZ", MenuOffsetZ.ToString(cultureInfo), menuNode);
+            SetXmlAttribute("Scale", MenuScale.ToString(cultureInfo), menuNode);
 
             // Throws if translatorConfigOutput is null or the folder cannot be written; nothing
             // here catches it, so the registry path and auto-start are then not updated.
