@@ -10,9 +10,9 @@ namespace Launcher.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Values of 14 and above hide the collaboration section, and anything lower shows it.
+            // Output types from STEREO_SBS_HALF on hide the collaboration section, and lower ones show it.
             // A non-int value throws.
-            if ((int)value >= 14)
+            if ((int)value >= (int)Output_Type.STEREO_SBS_HALF)
             {
                 return Visibility.Collapsed;
             }

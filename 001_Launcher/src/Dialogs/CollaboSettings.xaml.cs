@@ -27,11 +27,11 @@ namespace Launcher.Dialogs
         }
 
         /// <summary>
-        /// The metadata default of 22029 is replaced in the constructor by the stored port, so it
+        /// The metadata default, the collaboration sending port, is replaced in the constructor by the stored port, so it
         /// only shows before that runs.
         /// </summary>
         public static readonly DependencyProperty RemotePortProperty = DependencyProperty.Register(nameof(RemotePort), typeof(int),
-         typeof(CollaboSettings), new PropertyMetadata(22029));
+         typeof(CollaboSettings), new PropertyMetadata(Ports.CollaboSendingPort));
 
         /// <summary>
         /// Gets or sets the port of the collaboration server

@@ -67,13 +67,13 @@ namespace Launcher.Dialogs
         private void ModeSelected(object sender, Launcher.Components.LauncherModeSelectedEventArgs e)
         {
             CustomLauncherSettings.Singleton.LauncherMode = e.SelectedMode;
-            // Switching to headset mode resets every instance's output mode to 0 and saves each
+            // Switching to headset mode resets every instance's output mode to SteamVR and saves each
             // one, so no instance keeps a projection-wall output.
             if (e.SelectedMode == LauncherMode.HMD)
             {
                 foreach(ClientInstanceSettings setting in CustomLauncherSettings.Singleton.InstanceSettings)
                 {
-                    setting.OutputMode = 0;
+                    setting.OutputMode = (int)Output_Type.HMD_STEAMVR;
                     setting.Save();
                 }
             }

@@ -256,8 +256,8 @@ namespace Launcher.Components.Settings
             // in OnDCChanged.
             settings.OutputMode = AvailableOutputModes.Where(om => om.DisplayOrderIndex == DisplayIndex).ToList().FirstOrDefault().Index;
 
-            // In output modes 0 and 1 the horizontal and vertical shift are reset to 0.
-            if(settings.OutputMode == 0 || settings.OutputMode == 1)
+            // In the two HMD output modes the horizontal and vertical shift are reset to 0.
+            if(settings.OutputMode == (int)Output_Type.HMD_STEAMVR || settings.OutputMode == (int)Output_Type.HMD_OPENXR)
             {
                 settings.HorizontalShift = 0;
                 settings.VerticalShift = 0;

@@ -160,9 +160,9 @@ namespace Launcher.Components.Settings
                 foreach (ClientInstanceSettings clientInstanceSettings in Settings)
                 {
                     Output_Type type = (Output_Type)clientInstanceSettings.OutputMode;
-                    // Soft sync is only applied to instances whose output mode value lies from 2
-                    // to 8, or is STEREO_QB. All other instances keep their own value.
-                    if (((int)type >= 2 && (int)type <= 8)
+                    // Soft sync is only applied to instances whose output mode lies from CAVE_QB to
+                    // CAVE_TD_FULL, or is STEREO_QB. All other instances keep their own value.
+                    if ((type >= Output_Type.CAVE_QB && type <= Output_Type.CAVE_TD_FULL)
                         || type == Output_Type.STEREO_QB)
                     {
                         clientInstanceSettings.SoftSync = e.SoftSync;
