@@ -254,7 +254,7 @@ namespace Launcher.Components.Settings
             int previousMode = settings.OutputMode;
             // Maps the display position back to an OutputOption.Index, the reverse of the lookup
             // in OnDCChanged.
-            settings.OutputMode = AvailableOutputModes.Where(om => om.DisplayOrderIndex == DisplayIndex).ToList().FirstOrDefault().Index;
+            settings.OutputMode = AvailableOutputModes.Where(om => om.DisplayOrderIndex == DisplayIndex).FirstOrDefault().Index;
 
             // In the two HMD output modes the horizontal and vertical shift are reset to 0.
             if(settings.OutputMode == (int)Output_Type.HMD_STEAMVR || settings.OutputMode == (int)Output_Type.HMD_OPENXR)
