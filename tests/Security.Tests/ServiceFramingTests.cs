@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Launcher.Connection;
 using Launcher.Models;
@@ -50,6 +51,9 @@ namespace Security.Tests
             long logStart = File.Exists(logPath) ? new FileInfo(logPath).Length : 0;
             string received = $"Received {Command.StopClient} command from 127.0.0.1";
 
+            // The listeners block pool threads for good, and Mono completes a connect on the
+            // pool; without spare threads it may not come within SendCommand's 200 ms.
+            ThreadPool.SetMinThreads(16, 16);
             DiscoveryService.Init(new string[0]);
             EndProcessBeforeListenersAbort();
             DateTime deadline = DateTime.Now.AddSeconds(5);
